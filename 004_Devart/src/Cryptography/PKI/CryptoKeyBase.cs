@@ -1,0 +1,13 @@
+namespace Devart.Cryptography.PKI
+{
+	internal abstract class CryptoKeyBase
+	{
+		public abstract KeyParameters GetParameters();
+
+		public abstract PublicKeyAlgorithm GetAlgorithm();
+
+		protected CryptoKeyBase()
+		{
+		}
+	}
+}

@@ -1,0 +1,95 @@
+using System;
+using Devart.Cryptography;
+using Devart.Cryptography.Devart.Data.PostgreSql193205;
+using Devart.Cryptography.Ed;
+
+namespace Devart.Cryptography.PKI
+{
+	/// <summary>
+	/// Ed25519 public key for checking signatures. Verify throws on any mismatch instead of
+	/// returning false.
+	/// </summary>
+	internal class Ed25519PublicKey : KeyParameters, IKeyOperations
+	{
+		private readonly global::Devart.Cryptography.Ed.j curve;
+		private readonly byte[] keyBytes;
+
+		public Ed25519PublicKey(byte[] key)
+		{
+			this.curve = EdDsaCurves.GetCurve("Ed25519");
+			// A raw key is exactly 32 bytes, the encoded point A.
+			if (key.Length != 32)
+			{
+				throw new global::System.Exception("Invalid public key.");
+			}
+			this.keyBytes = key;
+		}
+		public override PublicKeyAlgorithm Algorithm
+		{
+			get
+			{
+				return PublicKeyAlgorithm.ED25519;
+			}
+		}
+		public byte[] KeyBytes
+		{
+			get
+			{
+				return this.keyBytes;
+			}
+		}
+		public void Verify(byte[] signature, byte[] message)
+		{
+			// A signature is R (32 bytes) followed by S (32 bytes).
+			if (signature.Length != 64)
+			{
+				throw new k("Failed to verify: bad signature length.");
+			}
+			// The top three bits of S's last byte must be clear, which rejects any S of 2^253 or
+			// more.
+			if ((signature[63] & 224) != 0)
+			{
+				throw new k("Failed to verify: invalid signature.");
+			}
+			EdPoint publicPoint;
+			try
+			{
+				publicPoint = this.curve.b().b(this.keyBytes, true);
+			}
+			catch (global::System.Exception ex)
+			{
+				throw new k("Failed to verify: " + ex.Message);
+			}
+			byte[] rPart = new byte[32];
+			byte[] sPart = new byte[32];
+			global::System.Buffer.BlockCopy((global::System.Array)signature, 0, (global::System.Array)rPart, 0, 32);
+			global::System.Buffer.BlockCopy((global::System.Array)signature, 32, (global::System.Array)sPart, 0, 32);
+			// The hash input is R || A || M: a 64-byte prefix followed by the message.
+			byte[] hashInput = new byte[message.Length + signature.Length];
+			global::System.Buffer.BlockCopy((global::System.Array)signature, 0, (global::System.Array)hashInput, 0, 32);
+			global::System.Buffer.BlockCopy((global::System.Array)this.keyBytes, 0, (global::System.Array)hashInput, 32, 32);
+			global::System.Buffer.BlockCopy((global::System.Array)message, 0, (global::System.Array)hashInput, 64, message.Length);
+			byte[] hash = null;
+			using (global::System.Security.Cryptography.SHA512 sha = global::System.Security.Cryptography.SHA512.Create())
+			{
+				hash = sha.ComputeHash(hashInput);
+			}
+			hash = this.curve.d().a(hash);
+			byte[] computed = this.curve.e().a(publicPoint, hash, sPart).g();
+			int comparison = EdByteComparer.a(rPart, computed);
+			// The encoded result must equal R; the comparer returns 1 on equality.
+			if (comparison != 1)
+			{
+				throw new k("Failed to verify");
+			}
+		}
+		public override void WriteTo(g writer)
+		{
+			writer.a(this.keyBytes);
+		}
+		public byte[] ComputeScalar(byte[] data)
+		{
+			return this.curve.d().a(data, this.keyBytes);
+		}
+	}
+}
