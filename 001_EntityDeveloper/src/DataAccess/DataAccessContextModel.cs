@@ -1,0 +1,6 @@
+namespace EntityDeveloper.DataAccess
+{
+	class DataAccessContextModel : ContextModel
+	{
+	}
+}

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("Devart.EntityDeveloper.Vs")]
+[assembly: InternalsVisibleTo("Tests")]
