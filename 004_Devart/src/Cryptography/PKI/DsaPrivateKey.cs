@@ -6,6 +6,8 @@ namespace Devart.Cryptography.PKI
 {
 	internal partial class DsaPrivateKey : CryptoKeyBase, IKeyMaterial, IKeyOperations
 	{
+		private DsaPublicKey cmb;
+
 		private BigNumber privateValue;
 
 		public DsaPrivateKey(BigNumber p, BigNumber g, BigNumber q, BigNumber y, BigNumber x)
@@ -31,9 +33,9 @@ namespace Devart.Cryptography.PKI
 
 		public byte[] Sign(byte[] hash)
 		{
-			BigNumber k = GenerateInRange(cmb.clt);
-			BigNumber r = BigNumber.e(cmb.cls.p(k, cmb.clr), cmb.clt);
-			BigNumber s = BigNumber.e(BigNumber.m(k.i(cmb.clt), BigNumber.o(new BigNumber(hash), BigNumber.m(privateValue, r))), cmb.clt);
+			BigNumber k = GenerateInRange(cmb.Q);
+			BigNumber r = BigNumber.e(cmb.G.p(k, cmb.P), cmb.Q);
+			BigNumber s = BigNumber.e(BigNumber.m(k.i(cmb.Q), BigNumber.o(new BigNumber(hash), BigNumber.m(privateValue, r))), cmb.Q);
 			byte[] signature = new byte[hash.Length * 2];
 			byte[] rBytes = r.k();
 			byte[] sBytes = s.k();

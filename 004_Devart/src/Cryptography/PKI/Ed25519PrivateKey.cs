@@ -6,6 +6,8 @@ namespace Devart.Cryptography.PKI
 {
 	internal partial class Ed25519PrivateKey : CryptoKeyBase, IKeyMaterial, IKeyOperations
 	{
+		private Ed25519PublicKey clj;
+
 		private byte[] privateKey;
 
 		private EdDsaCurve curve;

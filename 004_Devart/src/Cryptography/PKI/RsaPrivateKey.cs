@@ -6,6 +6,8 @@ namespace Devart.Cryptography.PKI
 {
 	internal partial class RsaPrivateKey : CryptoKeyBase, IKeyMaterial, IKeyOperations
 	{
+		private RsaPublicKey clw;
+
 		private BigNumber privateExponent;
 
 		private BigNumber inverseQ;
@@ -67,7 +69,7 @@ namespace Devart.Cryptography.PKI
 			Array.Copy(DigestInfoPrefix.a, 0, digestInfo, 0, DigestInfoPrefix.a.Length);
 			Array.Copy(hash, 0, digestInfo, DigestInfoPrefix.a.Length, hash.Length);
 			BigNumber message = new BigNumber(digestInfo);
-			int length = (clw.clq.f() + 7) / 8;
+			int length = (clw.Modulus.f() + 7) / 8;
 			message = Pkcs1Padding.b(message, length);
 			return Decrypt(message.k());
 		}
@@ -106,12 +108,12 @@ namespace Devart.Cryptography.PKI
 			result.D = privateExponent.k();
 			result.Exponent = clw.Exponent.k();
 			result.Modulus = clw.Modulus.k();
-			result.P = primeP.k();
-			result.Q = primeQ.k();
+			result.P = primeQ.k();
+			result.Q = primeP.k();
 			BigNumber dp = ComputeCrtExponent(privateExponent, primeP);
 			BigNumber dq = ComputeCrtExponent(privateExponent, primeQ);
-			result.DP = dp.k();
-			result.DQ = dq.k();
+			result.DP = dq.k();
+			result.DQ = dp.k();
 			result.InverseQ = inverseQ.k();
 			return result;
 		}

@@ -1,0 +1,6 @@
+namespace Devart.Cryptography.PKI
+{
+	internal interface IKeyOperations
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace Devart.Cryptography.PKI
+{
+	internal enum PublicKeyAlgorithm
+	{
+		RSA,
+		DSA,
+		ED25519
+	}
+}
