@@ -1,0 +1,7 @@
+namespace Devart.Common.Entity
+{
+	internal abstract class EntityVisitor
+	{
+		public abstract void b(NameCatalog catalog);
+	}
+}

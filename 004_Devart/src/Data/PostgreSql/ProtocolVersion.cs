@@ -1,0 +1,9 @@
+namespace Devart.Data.PostgreSql
+{
+  internal enum ProtocolVersion
+  {
+    Undefined,
+    Ver20,
+    Ver30
+  }
+}

@@ -1,0 +1,9 @@
+namespace Devart.Data.PostgreSql
+{
+  internal enum SshAuthenticationType
+  {
+    Password,
+    PublicKey,
+    KeyboardInteractive
+  }
+}

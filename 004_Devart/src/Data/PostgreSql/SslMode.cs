@@ -1,0 +1,10 @@
+namespace Devart.Data.PostgreSql
+{
+  internal enum SslMode
+  {
+    Allow,
+    Disable,
+    Prefer,
+    Require
+  }
+}

@@ -1,0 +1,8 @@
+namespace Devart.Data.PostgreSql
+{
+  internal enum TransactionErrorBehavior
+  {
+    None,
+    RollbackTransaction
+  }
+}
