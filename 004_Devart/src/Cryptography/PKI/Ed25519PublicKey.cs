@@ -11,7 +11,7 @@ namespace Devart.Cryptography.PKI
 	/// </summary>
 	internal class Ed25519PublicKey : KeyParameters, IKeyOperations
 	{
-		private readonly global::Devart.Cryptography.Ed.j curve;
+		private readonly EdDsaCurve curve;
 		private readonly byte[] keyBytes;
 
 		public Ed25519PublicKey(byte[] key)
@@ -54,7 +54,7 @@ namespace Devart.Cryptography.PKI
 			EdPoint publicPoint;
 			try
 			{
-				publicPoint = this.curve.b().b(this.keyBytes, true);
+				publicPoint = this.curve.GetField().a(this.keyBytes, true);
 			}
 			catch (global::System.Exception ex)
 			{
@@ -74,8 +74,8 @@ namespace Devart.Cryptography.PKI
 			{
 				hash = sha.ComputeHash(hashInput);
 			}
-			hash = this.curve.d().a(hash);
-			byte[] computed = this.curve.e().a(publicPoint, hash, sPart).g();
+			hash = this.curve.GetEncoding().a(hash);
+			byte[] computed = this.curve.GetBasePoint().a(publicPoint, hash, sPart).g();
 			int comparison = EdByteComparer.a(rPart, computed);
 			// The encoded result must equal R; the comparer returns 1 on equality.
 			if (comparison != 1)
@@ -89,7 +89,7 @@ namespace Devart.Cryptography.PKI
 		}
 		public byte[] ComputeScalar(byte[] data)
 		{
-			return this.curve.d().a(data, this.keyBytes);
+			return this.curve.GetEncoding().a(data, this.keyBytes);
 		}
 	}
 }

@@ -1,0 +1,7 @@
+namespace Devart.Cryptography.Ed
+{
+	internal enum EdEncodingFormat
+	{
+		g
+	}
+}
