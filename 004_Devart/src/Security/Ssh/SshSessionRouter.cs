@@ -4,6 +4,8 @@ namespace Devart.Security.Ssh
 {
 	internal partial class SshSessionRouter : IPacketHandler, ISshPacketHandler
 	{
+		private SshUserAuthenticator clg;
+
 		internal SshSessionRouter(SshUserAuthenticator authenticator)
 		{
 			clg = authenticator;

@@ -1,0 +1,9 @@
+namespace Devart.Cryptography
+{
+	internal interface IMacProvider
+	{
+		byte[] a(byte[] data);
+
+		int b();
+	}
+}

@@ -1,0 +1,9 @@
+namespace Devart.Security.Ssh
+{
+	internal enum AuthMethod
+	{
+		a,
+		b,
+		c
+	}
+}

@@ -1,0 +1,8 @@
+namespace Devart.Security.Ssh
+{
+	internal enum ChannelKind
+	{
+		c,
+		d
+	}
+}

@@ -1,0 +1,14 @@
+namespace Devart.Security.Ssh
+{
+	// The acceptor's answer to an offered channel: accept with a writer, or a reason code and text.
+	internal class ChannelOpenResult
+	{
+		public bool a;
+
+		public ISshDataWriter b;
+
+		public int c;
+
+		public string d;
+	}
+}

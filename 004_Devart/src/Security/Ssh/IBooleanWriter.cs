@@ -1,0 +1,7 @@
+namespace Devart.Security.Ssh
+{
+	internal interface IBooleanWriter
+	{
+		void a(bool value);
+	}
+}

@@ -1,0 +1,7 @@
+namespace Devart.Security.Ssh
+{
+	// Marks the handler that routes packets after login.
+	internal interface ISshPacketHandler
+	{
+	}
+}

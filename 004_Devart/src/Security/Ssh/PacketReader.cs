@@ -1,0 +1,64 @@
+using System;
+
+namespace Devart.Security.Ssh
+{
+	// Reads a payload in SSH wire format.
+	internal class PacketReader
+	{
+		private readonly byte[] data;
+
+		private int position;
+
+		public PacketReader(byte[] data)
+		{
+			this.data = data;
+		}
+
+		public PacketTypeSsh2 e()
+		{
+			return (PacketTypeSsh2)data[position++];
+		}
+
+		public byte[] m()
+		{
+			int length = cjg();
+			if (length < 0 || length > p())
+			{
+				throw new SshException("string length is invalid");
+			}
+			byte[] value = new byte[length];
+			Buffer.BlockCopy(data, position, value, 0, length);
+			position += length;
+			return value;
+		}
+
+		public int cjg()
+		{
+			if (p() < 4)
+			{
+				throw new SshException("packet is too short");
+			}
+			int value = SshBinary.ParseInt32(data, position);
+			position += 4;
+			return value;
+		}
+
+		public bool k()
+		{
+			return data[position++] != 0;
+		}
+
+		public byte[] f()
+		{
+			byte[] rest = new byte[p()];
+			Buffer.BlockCopy(data, position, rest, 0, rest.Length);
+			position = data.Length;
+			return rest;
+		}
+
+		public int p()
+		{
+			return data.Length - position;
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace Devart.Security.Ssh
+{
+	internal enum SshProtocol
+	{
+		v1,
+		v2
+	}
+}

@@ -1,0 +1,11 @@
+namespace Devart.Security.Ssh
+{
+	internal enum StorageType
+	{
+		File,
+		WinStorage,
+		Resource,
+		Binary,
+		Memory
+	}
+}
