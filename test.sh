@@ -37,6 +37,7 @@ KbdInteractiveAuthentication yes
 AuthorizedKeysFile $d/authorized_keys
 StrictModes no
 AllowTcpForwarding yes
+RekeyLimit 256K
 PidFile $d/sshd.pid
 CONF
 [ -f "$d/sshd.pid" ] && kill "$(cat "$d/sshd.pid")" 2>/dev/null && sleep 0.5 || true

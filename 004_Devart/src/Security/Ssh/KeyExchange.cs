@@ -103,7 +103,10 @@ namespace Devart.Security.Ssh
 			}
 			else
 			{
-				throw new SshException("protocol error: unexpected packet type " + type + " in key exchange");
+				// Anything else the server sends meanwhile goes to the host, as outside an exchange.
+				PacketReader reader = new PacketReader(packet.GetPayload());
+				reader.e();
+				authenticator.n().a((byte)type, reader.f());
 			}
 		}
 
