@@ -55,8 +55,15 @@ namespace EntityDeveloper.ConsoleApp
             var settings = new ProjectFileReader();
             settings.LoadFromFile(_options.SettingsFile);
             var templateNames = GetList(_options.Templates) ?? settings.TemplateNames;
-            var modelDescriptor = InitSettingsCommand.ParseTemplateList(templateNames);
+            CreateModel(InitSettingsCommand.ParseTemplateList(templateNames), templateNames, settings);
+        }
 
+        /// <summary>
+        /// The command's work behind the trial check: the options override the settings file's
+        /// provider and connection.
+        /// </summary>
+        internal ContextModel CreateModel(ModelDescriptor modelDescriptor, List<string> templateNames, ProjectFileReader settings)
+        {
             var model = modelDescriptor.CreateContextModel();
             model.ProviderName = string.IsNullOrEmpty(_options.Provider) ? settings.ProviderName : _options.Provider;
             model.ConnectionString = string.IsNullOrEmpty(_options.Connection) ? settings.ConnectionString : _options.Connection;
@@ -69,7 +76,7 @@ namespace EntityDeveloper.ConsoleApp
 
             var fileName = GetModelFileName(_options.ModelFile, _options.Force, modelDescriptor);
             if (fileName == null)
-                return;
+                return null;
             model.FileName = Path.GetFullPath(fileName);
 
             InitSettingsCommand.ApplyTemplates(model, modelDescriptor, templateNames);
@@ -89,6 +96,7 @@ namespace EntityDeveloper.ConsoleApp
             }
 
             GenerateCodeCommand.GenerateCode(model);
+            return model;
         }
 
         /// <summary>

@@ -16,9 +16,10 @@ namespace EntityDeveloper.ConsoleApp
         [MethodImpl(MethodImplOptions.NoInlining)]
         static int Run(string[] args)
         {
-            return Parser.Default.ParseArguments<InitSettingsOptions, GenerateCodeOptions>(args).MapResult(
+            return Parser.Default.ParseArguments<InitSettingsOptions, GenerateCodeOptions, CreateModelOptions>(args).MapResult(
                 (InitSettingsOptions o) => Execute(new InitSettingsCommand(o)),
                 (GenerateCodeOptions o) => Execute(new GenerateCodeCommand(o)),
+                (CreateModelOptions o) => Execute(new CreateModelCommand(o)),
                 errors => errors.IsHelp() || errors.IsVersion() ? 0 : 1);
         }
 
