@@ -74,10 +74,7 @@ namespace EntityDeveloper.ConsoleApp
             if (!string.IsNullOrEmpty(_options.ContextClass))
                 model.ContextClass = _options.ContextClass;
 
-            var fileName = GetModelFileName(_options.ModelFile, _options.Force, modelDescriptor);
-            if (fileName == null)
-                return null;
-            model.FileName = Path.GetFullPath(fileName);
+            model.FileName = Path.GetFullPath(GetModelFileName(_options.ModelFile, _options.Force, modelDescriptor));
 
             InitSettingsCommand.ApplyTemplates(model, modelDescriptor, templateNames);
             ImportDatabase(model, _options);
@@ -102,7 +99,7 @@ namespace EntityDeveloper.ConsoleApp
         /// <summary>
         /// A given name gets the descriptor's extension if it has none of them, and must not exist
         /// unless force is set. Without one, no model may be in the current directory and the
-        /// first free name among Model.ext, Model1.ext… is used (null if none is free).
+        /// first free name among Model.ext, Model1.ext… is used.
         /// </summary>
         private static string GetModelFileName(string fileName, bool force, ModelDescriptor modelDescriptor)
         {
@@ -123,17 +120,14 @@ namespace EntityDeveloper.ConsoleApp
             ResolveModelFile(null, false);
             fileName = "Model" + modelDescriptor.FileExtensions[0];
             for (int i = 1; File.Exists(fileName); i++)
-            {
-                if (i == int.MaxValue)
-                    return null;
                 fileName = string.Format("Model{0}{1}", i.ToString(CultureInfo.InvariantCulture), modelDescriptor.FileExtensions[0]);
-            }
             return fileName;
         }
 
         /// <summary>
         /// Reads model.ProviderName's database at model.ConnectionString into model.Classes and
-        /// model.Methods, as the options filter it (null options: everything, nothing executed).
+        /// model.Methods, replacing what they held, as the options filter it (null options: everything,
+        /// nothing executed).
         /// </summary>
         public static void ImportDatabase(ContextModel model, CreateModelOptions options)
         {
@@ -166,17 +160,26 @@ namespace EntityDeveloper.ConsoleApp
                 ConsoleOutput.Write("Reading database objects... ");
                 if (options.Verbose)
                     ConsoleOutput.WriteBlankLine();
-                var schemas = GetList(options.Schemas);
-                ImportTables(model, factory, connection, schemas, GetList(options.Tables), GetList(options.Views), options.Verbose);
-                ImportRoutines(model, factory, connection, schemas, GetList(options.Procedures), GetList(options.Functions), GetList(options.Execute), options.Verbose);
-                if (!options.Verbose)
+                model.Classes.Clear();
+                model.Methods.Clear();
+                try
+                {
+                    var schemas = GetList(options.Schemas);
+                    ImportTables(model, connection, schemas, GetList(options.Tables), GetList(options.Views), options.Verbose);
+                    ImportRoutines(model, factory, connection, schemas, GetList(options.Procedures), GetList(options.Functions), GetList(options.Execute), options.Verbose);
                     ConsoleOutput.ConsoleStatus.WriteOk();
+                }
+                catch
+                {
+                    ConsoleOutput.ConsoleStatus.WriteErrorStatus();
+                    throw;
+                }
                 ConsoleOutput.WriteLine(string.Format("  {0} class{1} and {2} method{3} imported.", model.Classes.Count, ConsoleOutput.PluralSuffix(model.Classes.Count != 1, "es"),
                     model.Methods.Count, ConsoleOutput.PluralSuffix(model.Methods.Count != 1)));
             }
         }
 
-        private static void ImportTables(ContextModel model, DbProviderFactory factory, DbConnection connection, List<string> schemas, List<string> tables, List<string> views, bool verbose)
+        private static void ImportTables(ContextModel model, DbConnection connection, List<string> schemas, List<string> tables, List<string> views, bool verbose)
         {
             var command = connection.CreateCommand();
             command.CommandText = "SELECT table_schema, table_name, table_type FROM information_schema.tables WHERE ((table_type = " + AddParameter(command, "BASE TABLE")
@@ -203,7 +206,7 @@ namespace EntityDeveloper.ConsoleApp
 
             command = connection.CreateCommand();
             command.CommandText = "SELECT * FROM information_schema.columns WHERE 1 = 1" + SchemaFilter(command, "table_schema", schemas)
-                + Filter(command, "table_name", classes.Values.Select(c => c.TableName).Distinct().ToList()) + " ORDER BY table_schema, table_name, ordinal_position";
+                + " ORDER BY table_schema, table_name, ordinal_position";
             var propertyNames = new Dictionary<ModelClass, HashSet<string>>();
             foreach (var row in ReadRows(command))
             {
@@ -299,6 +302,7 @@ namespace EntityDeveloper.ConsoleApp
                     dbParameter.Value = DBNull.Value;
                     command.Parameters.Add(dbParameter);
                 }
+                using (command)
                 using (var reader = command.ExecuteReader(CommandBehavior.SchemaOnly))
                 {
                     for (int i = 0; i < reader.FieldCount; i++)
