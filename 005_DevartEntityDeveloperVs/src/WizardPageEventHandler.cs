@@ -1,0 +1,4 @@
+namespace Devart.EntityDeveloper.Vs
+{
+	delegate void WizardPageEventHandler(object sender, WizardPageEventArgs e);
+}
