@@ -614,12 +614,12 @@ namespace Devart.EntityDeveloper.Vs
 		private const string PackageComponentName = "Entity Developer";
 		public static bool IsAvailable(DTE dte) {
 			// NuGet counts as available only when HKLM\<RegistryRoot>\InstalledProducts has a
-			// subkey named exactly "NuGetPackage", using a case-sensitive match.
+			// subkey named "NuGetPackage"; registry names ignore case (Mono stores them lowercased).
 			string regKeyName = dte.RegistryRoot;
 			RegistryKey registryRoot = Registry.LocalMachine.OpenSubKey(regKeyName + "\\InstalledProducts", false);
 			if (registryRoot == null)
 				return false;
-			return registryRoot.GetSubKeyNames().Any(packageName => packageName == "NuGetPackage");
+			return registryRoot.GetSubKeyNames().Any(packageName => string.Equals(packageName, "NuGetPackage", StringComparison.OrdinalIgnoreCase));
 		}
 	
 		public static void InstallPackage(DTE dte, List<PackageInfo> packages, string targetProject, string rootName = null) {
