@@ -122,11 +122,7 @@ namespace Devart.EntityDeveloper.Vs
 					Model.ProviderName = providerBox.Text;
 					Model.ConnectionString = connectionBox.Text;
 					if (!string.IsNullOrEmpty(Model.ConnectionString))
-					{
-						Model.Classes.Clear();
-						Model.Methods.Clear();
 						CreateModelCommand.ImportDatabase(Model, null);
-					}
 				}
 				else if (page == 1)
 				{
