@@ -105,7 +105,7 @@ namespace Devart.Security.Ssh
 							break;
 						}
 						int length = SshBinary.ParseInt32(buffer, start);
-						if (length > 0 && length < 524288 && end - start < 4 + length)
+						if (length > 0 && length < SshPacket.MaxPacketSize && end - start < 4 + length)
 						{
 							break;
 						}
@@ -127,7 +127,7 @@ namespace Devart.Security.Ssh
 						}
 						int length = SshBinary.ParseInt32(firstBlock, 0);
 						int rest = Math.Max(0, length - (blockSize - 4)) + MacLength;
-						if (length > 0 && length < 524288 && end - start < rest)
+						if (length > 0 && length < SshPacket.MaxPacketSize && end - start < rest)
 						{
 							break;
 						}

@@ -15,7 +15,7 @@ namespace Devart.Security.Ssh
 
 		private byte[] mac;
 
-		private const int MaxPacketSize = 524288;
+		internal const int MaxPacketSize = 524288;
 
 		public const int DefaultChunkSize = 32768;
 
