@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Devart.EntityDeveloper.Vs;
 using EntityDeveloper;
+using EntityDeveloper.ConsoleApp;
 using EntityDeveloper.Core.Metadata;
 using EntityDeveloper.EntityFrameworkCore;
 using EnvDTE;
@@ -148,6 +149,9 @@ namespace Tests
             Services.GetModelSerializer(model).Load(project.Items.Items.Single(i => i.Name == "Model1.daml").FullPath);
             Assert.Equal("My_App", model.DefaultNamespace);
             Assert.Contains(model.Classes, c => c.TableName == "vs_orders" && c.Properties.Count == 2);
+            // The wizard's model carries its ORM's predefined template, so its code can be generated.
+            GenerateCodeCommand.GenerateCode(model);
+            Assert.Equal("Model1.TelerikDataAccess.cs", Assert.Single(model.Settings.GeneratedFiles).FileName);
         }
 
         [Theory]

@@ -8,13 +8,15 @@ using Microsoft.VisualStudio.TemplateWizard;
 using Devart.Common;
 using Devart.Common.Vs;
 using EntityDeveloper;
+using EntityDeveloper.ConsoleApp;
 using EntityFrameworkCore = EntityDeveloper.EntityFrameworkCore;
 
 namespace Devart.EntityDeveloper.Vs
 {
 	/// <summary>
-	/// The add-item wizard Visual Studio starts from an item template: it creates a model, shows
-	/// the model wizard and saves the model file into the active project itself.
+	/// The add-item wizard Visual Studio starts from an item template: it creates a model with its
+	/// ORM's predefined template, shows the model wizard and saves the model file into the active
+	/// project itself.
 	/// </summary>
 	internal abstract class AddItemWizard : IWizard
 	{
@@ -41,6 +43,7 @@ namespace Devart.EntityDeveloper.Vs
 			VSNet.Dte = dte;
 			ModelDescriptor descriptor = GetModelDescriptor();
 			ContextModel model = descriptor.CreateContextModel();
+			InitSettingsCommand.ApplyTemplates(model, descriptor, descriptor.GetPredefinedTemplates().Select(t => t.Name));
 			SetModelSettings(model, dte);
 			using (EntityModelWizard wizard = new EntityModelWizard(model))
 			{

@@ -1,7 +1,7 @@
 // Part of the stand-in for Visual Studio's automation objects: EnvDTE.Project, a C# project in a
 // directory with its name, default namespace and target framework. Its properties are VS's:
-// FullPath, DefaultNamespace, TargetFrameworkMoniker and TargetFramework (the version's bytes,
-// 0x00040601 for 4.6.1).
+// FullPath, DefaultNamespace, TargetFrameworkMoniker and TargetFramework (major << 16 | build << 8
+// | minor: 262406 for 4.6.1, 262663 for 4.7.2).
 using System;
 using System.IO;
 using System.Runtime.Versioning;
@@ -24,7 +24,7 @@ namespace VsHost
 			PropertyList.Add("FullPath", Path.GetFullPath(directory) + Path.DirectorySeparatorChar);
 			PropertyList.Add("DefaultNamespace", defaultNamespace);
 			PropertyList.Add("TargetFrameworkMoniker", targetFrameworkMoniker);
-			PropertyList.Add("TargetFramework", (uint)(version.Major << 16 | version.Minor << 8 | Math.Max(version.Build, 0)));
+			PropertyList.Add("TargetFramework", (uint)(version.Major << 16 | Math.Max(version.Build, 0) << 8 | version.Minor));
 			Properties = VsObject.Create<Properties>(PropertyList);
 			Items = new VsProjectItems(Path.GetFullPath(directory));
 			ProjectItems = Items.Proxy;

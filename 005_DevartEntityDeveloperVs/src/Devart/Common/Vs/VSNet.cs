@@ -28,11 +28,12 @@ namespace Devart.Common.Vs
 		}
 
 		/// <summary>
-		/// The moniker's four bytes, high to low: 0x00040601 is (0,4,6,1).
+		/// VS's TargetFramework number, major &lt;&lt; 16 | build &lt;&lt; 8 | minor, as (0, major, minor, build):
+		/// 262406 (0x40106) is (0,4,6,1), 262663 (0x40207) is (0,4,7,2).
 		/// </summary>
 		public static Version ParseMonikerToVersion(int moniker)
 		{
-			return new Version((moniker >> 24) & 0xFF, (moniker >> 16) & 0xFF, (moniker >> 8) & 0xFF, moniker & 0xFF);
+			return new Version((moniker >> 24) & 0xFF, (moniker >> 16) & 0xFF, moniker & 0xFF, (moniker >> 8) & 0xFF);
 		}
 	}
 }
