@@ -1379,7 +1379,7 @@ namespace Devart.Data.PostgreSql
       if (value is SslMode)
         return (SslMode)value;
 
-      switch (Devart.Common.Devart.Data.PostgreSql193205.c.a(value).ToLower())
+      switch (Devart.Common.Devart.Data.PostgreSql193205.c.a(value).ToLowerInvariant())
       {
         case "allow":
           return SslMode.Allow;
