@@ -154,7 +154,6 @@ namespace Tests
         [InlineData("<EntityDeveloper><Connection Provider=\"A\" ConnectionString=\"x=1\" /><Template PredefinedTemplateName=\"EF Core\" Name=\"Mine\" /><Template Name=\"Other\" /><Template /></EntityDeveloper>", "A", "EF Core,Other")]
         [InlineData("<EntityDeveloper><Connection Provider=\"A\" /><Connection Provider=\"B\" /></EntityDeveloper>", "B", "")]
         [InlineData("<Other><Template Name=\"T\" /></Other>", null, "")]
-        [InlineData("<EntityDeveloper><Template Name=\"T\" /><Broken></EntityDeveloper>", null, "T")]
         public void ProjectFileReaderReadsConnectionAndTemplates(string xml, string provider, string templates)
         {
             var file = Path.Combine(dir, "Model.edps");

@@ -190,7 +190,9 @@ namespace EntityDeveloper
 			if (productNode == null)
 				return null;
 
-			string uninstallPath = productNode.GetValue("UninstallPath") as string;
+			string uninstallPath;
+			using (productNode)
+				uninstallPath = productNode.GetValue("UninstallPath") as string;
 			if (string.IsNullOrEmpty(uninstallPath))
 				return null;
 

@@ -64,7 +64,8 @@ namespace EntityDeveloper.ConsoleApp
                 while (ex.InnerException != null)
                     ex = ex.InnerException;
 
-                ConsoleOutput.WriteLine(ex.Message);
+                // Thrown on, so Execute prints the cause and exits with -1.
+                throw new EDApplicationException(ex.Message);
             }
         }
     }

@@ -33,7 +33,7 @@ namespace EntityDeveloper.ConsoleApp
             string fileName = _options.SettingsFile;
             if (!string.IsNullOrEmpty(fileName))
             {
-                if (Path.GetExtension(fileName).ToLowerInvariant() != "edps")
+                if (Path.GetExtension(fileName).ToLowerInvariant() != ".edps")
                 {
                     fileName = Path.ChangeExtension(fileName, "edps");
                 }
@@ -47,12 +47,15 @@ namespace EntityDeveloper.ConsoleApp
                     else
                     {
                         // Repeats until a yes or no answer, compared after trimming and
-                        // upper-casing. N or NO returns without writing anything.
+                        // upper-casing. N or NO, or the end of input, returns without writing
+                        // anything.
                         while (true)
                         {
                             ConsoleOutput.Write($"The file '{fileName}' already exists. Overwrite file? (Yes/No):");
 
                             string answer = Console.ReadLine();
+                            if (answer == null)
+                                return;
                             answer = answer.Trim().ToUpperInvariant();
                             if (answer == "N" || answer == "NO")
                                 return;
@@ -99,7 +102,7 @@ namespace EntityDeveloper.ConsoleApp
             var predefinedTemplates = modelDescriptor.GetPredefinedTemplates();
             var templates = predefinedTemplates.Where(pt => templateNames.Any(tn => tn == pt.Name)).ToList();
 
-            if (templates.Count != templateNames.Count())
+            if (templates.Count != templateNames.Distinct().Count())
             {
                 var invalidTemplates = templateNames.Where(tn => !templates.Any(t => t.Name == tn)).ToList();
                 if (invalidTemplates.Count == 1)

@@ -81,8 +81,9 @@ namespace EntityDeveloper.ConsoleApp
 					}
 				}
 			}
-			catch
+			catch (System.Exception ex)
 			{
+				throw new EDApplicationException(string.Format("Settings file '{0}' cannot be read: {1}", fileName, ex.Message));
 			}
 			finally
 			{
