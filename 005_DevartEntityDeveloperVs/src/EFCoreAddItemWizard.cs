@@ -57,9 +57,9 @@ namespace Devart.EntityDeveloper.Vs
 						if (model.Settings.TargetFramework.IsNetCore())
 						{
 							// This relies on TargetFramework members being ordered by version.
-							// Examples: NetCoreApp22 or later gives 5.0, NetCoreApp21 gives 3.0,
-							// NetCoreApp20 gives 2.2, and NetCoreApp10 gives 1.0.
-							if (model.Settings.TargetFramework >= TargetFramework.NetCoreApp22)
+							// Examples: NetCoreApp30 or later gives 5.0, NetCoreApp22 and NetCoreApp21
+							// give 3.0, NetCoreApp20 gives 2.2, and NetCoreApp10 gives 1.0.
+							if (model.Settings.TargetFramework >= TargetFramework.NetCoreApp30)
 								efCoreModel.Settings.EntityFrameworkCoreVersion = EntityFrameworkCore.EntityFrameworkCoreVersion.EntityFrameworkCore50;
 							else if (model.Settings.TargetFramework == TargetFramework.NetCoreApp21)
 								efCoreModel.Settings.EntityFrameworkCoreVersion = EntityFrameworkCore.EntityFrameworkCoreVersion.EntityFrameworkCore30;
@@ -505,10 +505,10 @@ namespace Devart.EntityDeveloper.Vs
 			if (project.IsAspNet5())
 				return TargetFramework.Net5;
 			Version targetFwVersion = VSNet.ParseMonikerToVersion(Convert.ToInt32(project.Properties.Item("TargetFramework").Value));
-			// Example: (0,4,0,1) maps to Net451. Anything below (0,4,0,0) maps to Net40.
-			if (targetFwVersion >= new Version(0, 4, 0, 2))
+			// Example: (0,4,5,1) maps to Net451. Anything below (0,4,5,0) maps to Net40.
+			if (targetFwVersion >= new Version(0, 4, 5, 2))
 				return TargetFramework.Net452;
-			if (targetFwVersion >= new Version(0, 4, 0, 0))
+			if (targetFwVersion >= new Version(0, 4, 5, 0))
 				return TargetFramework.Net451;
 			return TargetFramework.Net40;
 		}
@@ -619,7 +619,8 @@ namespace Devart.EntityDeveloper.Vs
 			RegistryKey registryRoot = Registry.LocalMachine.OpenSubKey(regKeyName + "\\InstalledProducts", false);
 			if (registryRoot == null)
 				return false;
-			return registryRoot.GetSubKeyNames().Any(packageName => string.Equals(packageName, "NuGetPackage", StringComparison.OrdinalIgnoreCase));
+			using (registryRoot)
+				return registryRoot.GetSubKeyNames().Any(packageName => string.Equals(packageName, "NuGetPackage", StringComparison.OrdinalIgnoreCase));
 		}
 	
 		public static void InstallPackage(DTE dte, List<PackageInfo> packages, string targetProject, string rootName = null) {
