@@ -1,7 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using System.Text;
-using Devart.Cryptography.Devart.Data.PostgreSql193205;
+using Devart.Cryptography;
 using Devart.Cryptography.PKI;
 using Xunit;
 
@@ -27,7 +27,7 @@ public class KeysTests
 		}
 		var message = new BigNumber(Sha1(Data));
 		var pub = (RsaPublicKey)key.GetParameters();
-		Assert.Equal(message.k(), key.Decrypt(message.p(pub.Exponent, pub.Modulus).k()));
+		Assert.Equal(message.ToByteArray(), key.Decrypt(message.ModPow(pub.Exponent, pub.Modulus).ToByteArray()));
 	}
 
 	[Fact]
@@ -40,7 +40,7 @@ public class KeysTests
 		pub.Verify(signature, hash);
 		using (var dsa = new DSACryptoServiceProvider())
 		{
-			dsa.ImportParameters(new DSAParameters { P = pub.P.k(), Q = pub.Q.k(), G = pub.G.k(), Y = pub.Y.k(), X = key.GetPrivateValue().k() });
+			dsa.ImportParameters(new DSAParameters { P = pub.P.ToByteArray(), Q = pub.Q.ToByteArray(), G = pub.G.ToByteArray(), Y = pub.Y.ToByteArray(), X = key.GetPrivateValue().ToByteArray() });
 			Assert.True(dsa.VerifySignature(hash, signature));
 			pub.Verify(dsa.CreateSignature(hash), hash);
 		}
@@ -72,16 +72,16 @@ public class KeysTests
 		byte[] block = new byte[hex.Length / 2];
 		for (int i = 0; i < block.Length; i++)
 			block[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
-		Assert.ThrowsAny<CryptographicException>(() => Pkcs1Padding.a(new BigNumber(block), 1));
+		Assert.ThrowsAny<CryptographicException>(() => Pkcs1Padding.Unpad(new BigNumber(block), 1));
 	}
 
 	[Fact]
 	public void PaddingRoundTripsAndRefusesLongMessages()
 	{
 		var message = new BigNumber(new byte[] { 0x30, 1, 2 });
-		BigNumber padded = Pkcs1Padding.b(message, 16);
-		Assert.Equal(15, padded.k().Length);
-		Assert.Equal(message.k(), Pkcs1Padding.a(padded, 1).k());
-		Assert.Throws<ArgumentException>(() => Pkcs1Padding.b(new BigNumber(new byte[] { 0x30, 1, 2, 3, 4, 5 }), 16));
+		BigNumber padded = Pkcs1Padding.Pad(message, 16);
+		Assert.Equal(15, padded.ToByteArray().Length);
+		Assert.Equal(message.ToByteArray(), Pkcs1Padding.Unpad(padded, 1).ToByteArray());
+		Assert.Throws<ArgumentException>(() => Pkcs1Padding.Pad(new BigNumber(new byte[] { 0x30, 1, 2, 3, 4, 5 }), 16));
 	}
 }

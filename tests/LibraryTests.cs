@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using Devart.Common;
 using Devart.Common.Entity;
 using Devart.Data.PostgreSql;
 using Xunit;
@@ -81,8 +82,8 @@ public class LibraryTests
 		var builder = new PgSqlConnectionStringBuilder();
 		PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(builder);
 		PropertyDescriptor integrated = properties.Find("IntegratedSecurity", false);
-		Assert.IsType<Devart.Common.Devart.Data.PostgreSql193205.b>(integrated);
-		Assert.IsType<Devart.Common.Devart.Data.PostgreSql193205.b>(properties.Find("UserId", false));
+		Assert.IsType<ConnectionStringPropertyDescriptor>(integrated);
+		Assert.IsType<ConnectionStringPropertyDescriptor>(properties.Find("UserId", false));
 		Assert.False(properties.Find("Password", false).IsReadOnly);
 		integrated.SetValue(builder, true);
 		Assert.True(builder.IntegratedSecurity);
@@ -96,7 +97,7 @@ public class LibraryTests
 	class Visitor : EntityVisitor
 	{
 		public NameCatalog Visited;
-		public override void b(NameCatalog catalog) => Visited = catalog;
+		public override void Visit(NameCatalog catalog) => Visited = catalog;
 	}
 
 	[Fact]

@@ -2,9 +2,9 @@ namespace Devart.Common.Entity
 {
 	internal abstract class EntityBase
 	{
-		protected string[] mj;
+		protected string[] columnNames;
 
-		protected string[,] mk;
+		protected string[,] columnGrid;
 
 		private readonly ProviderInfo provider;
 

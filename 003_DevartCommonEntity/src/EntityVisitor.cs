@@ -2,6 +2,6 @@ namespace Devart.Common.Entity
 {
 	internal abstract class EntityVisitor
 	{
-		public abstract void b(NameCatalog catalog);
+		public abstract void Visit(NameCatalog catalog);
 	}
 }

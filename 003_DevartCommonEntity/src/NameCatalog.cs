@@ -20,27 +20,27 @@ namespace Devart.Common.Entity
 
 		public string[] GetColumnNames()
 		{
-			return mj;
+			return columnNames;
 		}
 
 		public void SetColumnNames(string[] columnNames)
 		{
-			mj = columnNames;
+			base.columnNames = columnNames;
 		}
 
 		public string[,] GetColumnGrid()
 		{
-			return mk;
+			return columnGrid;
 		}
 
 		public void SetColumnGrid(string[,] columnGrid)
 		{
-			mk = columnGrid;
+			base.columnGrid = columnGrid;
 		}
 
 		public override void Accept(EntityVisitor visitor)
 		{
-			visitor.b(this);
+			visitor.Visit(this);
 		}
 	}
 }

@@ -4,16 +4,16 @@ namespace Devart.Common
 {
 	internal static class BinaryHelper
 	{
-		public static int a(byte[] x, byte[] y)
+		public static int Compare(byte[] x, byte[] y)
 		{
 			if (x.Length != y.Length)
 			{
 				return x.Length < y.Length ? -1 : 1;
 			}
-			return a(x, 0, y, 0, x.Length);
+			return Compare(x, 0, y, 0, x.Length);
 		}
 
-		public static int a(byte[] x, int xOffset, byte[] y, int yOffset, int count)
+		public static int Compare(byte[] x, int xOffset, byte[] y, int yOffset, int count)
 		{
 			for (int i = 0; i < count; i++)
 			{
@@ -26,7 +26,7 @@ namespace Devart.Common
 			return 0;
 		}
 
-		public static string a(byte[] data)
+		public static string GetString(byte[] data)
 		{
 			return Encoding.UTF8.GetString(data);
 		}

@@ -7,7 +7,7 @@ namespace Devart.Common
 	internal static class SecureStringHelper
 	{
 		// The text's bytes, passed through a SecureString whose unmanaged copy is zeroed after use.
-		public static byte[] a(string text)
+		public static byte[] GetBytes(string text)
 		{
 			using (SecureString secure = new SecureString())
 			{

@@ -2,8 +2,8 @@ namespace Devart.Cryptography
 {
 	internal interface IMacProvider
 	{
-		byte[] a(byte[] data);
+		byte[] ComputeMac(byte[] data);
 
-		int b();
+		int GetMacLength();
 	}
 }

@@ -4,7 +4,7 @@ namespace Devart.Cryptography.Ed
 {
 	internal static class EdByteComparer
 	{
-		public static byte[] a(string hex)
+		public static byte[] FromHex(string hex)
 		{
 			byte[] result = new byte[hex.Length / 2];
 			for (int i = 0; i < result.Length; i++)
@@ -14,7 +14,7 @@ namespace Devart.Cryptography.Ed
 			return result;
 		}
 
-		public static int a(byte[] x, byte[] y)
+		public static int AreEqual(byte[] x, byte[] y)
 		{
 			if (x.Length != y.Length)
 			{

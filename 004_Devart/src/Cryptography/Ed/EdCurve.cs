@@ -14,21 +14,21 @@ namespace Devart.Cryptography.Ed
 		public EdCurve(EdField field, byte[] d, BigInteger sqrtMinusOne)
 		{
 			this.field = field;
-			this.d = field.a(d);
+			this.d = field.Decode(d);
 			this.sqrtMinusOne = sqrtMinusOne;
 		}
 
-		public EdField a()
+		public EdField GetField()
 		{
 			return field;
 		}
 
 		public BigInteger D => d;
 
-		public EdPoint a(byte[] encoded, bool precompute)
+		public EdPoint DecodePoint(byte[] encoded, bool precompute)
 		{
-			int signBit = field.a() - 1;
-			BigInteger y = field.a(encoded);
+			int signBit = field.GetBits() - 1;
+			BigInteger y = field.Decode(encoded);
 			bool negative = !(y >> signBit).IsZero;
 			y &= (BigInteger.One << signBit) - 1;
 			BigInteger ySquared = field.Reduce(y * y);

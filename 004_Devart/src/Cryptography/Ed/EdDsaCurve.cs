@@ -16,7 +16,7 @@ namespace Devart.Cryptography.Ed
 		public EdDsaCurve(EdCurve curve, string hashAlgorithmName, EdScalarOps scalarOps, EdPoint basePoint)
 		{
 			HashAlgorithm hashAlgorithm = HashAlgorithm.Create(hashAlgorithmName);
-			if (curve.a().a() / 4 != hashAlgorithm.HashSize / 8)
+			if (curve.GetField().GetBits() / 4 != hashAlgorithm.HashSize / 8)
 			{
 				throw new ArgumentException("Hash output is not 2b-bit");
 			}
@@ -26,7 +26,7 @@ namespace Devart.Cryptography.Ed
 			this.basePoint = basePoint;
 		}
 
-		public EdCurve GetField()
+		public EdCurve GetCurve()
 		{
 			return curve;
 		}
@@ -36,7 +36,7 @@ namespace Devart.Cryptography.Ed
 			return hashAlgorithmName;
 		}
 
-		public EdScalarOps GetEncoding()
+		public EdScalarOps GetScalarOps()
 		{
 			return scalarOps;
 		}
@@ -62,7 +62,7 @@ namespace Devart.Cryptography.Ed
 			{
 				return false;
 			}
-			return hashAlgorithmName.Equals(other.GetHashAlgorithmName()) && curve.Equals((object)other.GetField()) && basePoint.Equals((object)other.GetBasePoint());
+			return hashAlgorithmName.Equals(other.GetHashAlgorithmName()) && curve.Equals((object)other.GetCurve()) && basePoint.Equals((object)other.GetBasePoint());
 		}
 	}
 }

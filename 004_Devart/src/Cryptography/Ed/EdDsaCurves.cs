@@ -19,9 +19,9 @@ namespace Devart.Cryptography.Ed
 		static EdDsaCurves()
 		{
 			Ed25519CurveName = "Ed25519";
-			field = new EdField(256, EdByteComparer.a(""), new EdHashFunction());
-			curve = new EdCurve(field, EdByteComparer.a(""), field.a(EdByteComparer.a("")));
-			ed25519 = new NamedEdDsaCurve(Ed25519CurveName, curve, "SHA-512", new EdScalarOps(field), curve.a(EdByteComparer.a("5866666666666666666666666666666666666666666666666666666666666666"), true));
+			field = new EdField(256, EdByteComparer.FromHex(""), new EdHashFunction());
+			curve = new EdCurve(field, EdByteComparer.FromHex(""), field.Decode(EdByteComparer.FromHex("")));
+			ed25519 = new NamedEdDsaCurve(Ed25519CurveName, curve, "SHA-512", new EdScalarOps(field), curve.DecodePoint(EdByteComparer.FromHex("5866666666666666666666666666666666666666666666666666666666666666"), true));
 			curves = new Dictionary<string, NamedEdDsaCurve>();
 			Register(ed25519);
 		}

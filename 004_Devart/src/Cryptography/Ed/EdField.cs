@@ -17,12 +17,12 @@ namespace Devart.Cryptography.Ed
 			this.modulus = encoding.Decode(modulus);
 		}
 
-		public int a()
+		public int GetBits()
 		{
 			return bits;
 		}
 
-		public BigInteger a(byte[] data)
+		public BigInteger Decode(byte[] data)
 		{
 			return encoding.Decode(data);
 		}

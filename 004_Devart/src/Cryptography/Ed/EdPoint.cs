@@ -20,9 +20,9 @@ namespace Devart.Cryptography.Ed
 			this.y = y;
 		}
 
-		public EdPoint c(byte[] scalar)
+		public EdPoint Multiply(byte[] scalar)
 		{
-			BigInteger k = curve.a().Encoding.Decode(scalar);
+			BigInteger k = curve.GetField().Encoding.Decode(scalar);
 			EdPoint result = new EdPoint(curve, BigInteger.Zero, BigInteger.One);
 			for (EdPoint addend = this; !k.IsZero; k >>= 1, addend = addend.Add(addend))
 			{
@@ -34,22 +34,22 @@ namespace Devart.Cryptography.Ed
 			return result;
 		}
 
-		public EdPoint a(EdPoint point, byte[] h, byte[] s)
+		public EdPoint MultiplyAndSubtract(EdPoint point, byte[] h, byte[] s)
 		{
-			EdPoint hA = point.c(h);
-			return c(s).Add(new EdPoint(curve, curve.a().Reduce(-hA.x), hA.y));
+			EdPoint hA = point.Multiply(h);
+			return Multiply(s).Add(new EdPoint(curve, curve.GetField().Reduce(-hA.x), hA.y));
 		}
 
-		public byte[] g()
+		public byte[] Encode()
 		{
-			EdField field = curve.a();
-			BigInteger encoded = y | (x.IsEven ? BigInteger.Zero : BigInteger.One << (field.a() - 1));
-			return field.Encoding.Encode(encoded, field.a() / 8);
+			EdField field = curve.GetField();
+			BigInteger encoded = y | (x.IsEven ? BigInteger.Zero : BigInteger.One << (field.GetBits() - 1));
+			return field.Encoding.Encode(encoded, field.GetBits() / 8);
 		}
 
 		private EdPoint Add(EdPoint other)
 		{
-			EdField field = curve.a();
+			EdField field = curve.GetField();
 			BigInteger t = field.Reduce(curve.D * x * other.x * y * other.y);
 			BigInteger x3 = (x * other.y + y * other.x) * field.Invert(field.Reduce(1 + t));
 			BigInteger y3 = (y * other.y + x * other.x) * field.Invert(field.Reduce(1 - t));

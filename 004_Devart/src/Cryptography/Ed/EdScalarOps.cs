@@ -17,29 +17,29 @@ namespace Devart.Cryptography.Ed
 			this.field = field;
 		}
 
-		public byte[] a(byte[] value)
+		public byte[] Reduce(byte[] value)
 		{
-			return Encode(field.a(value));
+			return Encode(field.Decode(value));
 		}
 
-		public byte[] a(byte[] x, byte[] y)
+		public byte[] Multiply(byte[] x, byte[] y)
 		{
-			return Encode(field.a(x) * field.a(y));
+			return Encode(field.Decode(x) * field.Decode(y));
 		}
 
-		public byte[] a(byte[] x, byte[] y, byte[] z)
+		public byte[] MultiplyAdd(byte[] x, byte[] y, byte[] z)
 		{
-			return Encode(field.a(x) * field.a(y) + field.a(z));
+			return Encode(field.Decode(x) * field.Decode(y) + field.Decode(z));
 		}
 
-		public byte[] a(byte[] value, EdEncodingFormat format)
+		public byte[] Reduce(byte[] value, EdEncodingFormat format)
 		{
-			return Encode(field.a(value));
+			return Encode(field.Decode(value));
 		}
 
 		private byte[] Encode(BigInteger value)
 		{
-			return field.Encoding.Encode(BigInteger.Remainder(value, Order), field.a() / 8);
+			return field.Encoding.Encode(BigInteger.Remainder(value, Order), field.GetBits() / 8);
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using Devart.Cryptography.Devart.Data.PostgreSql193205;
 using System;
 using System.Security.Cryptography;
 
@@ -6,13 +5,13 @@ namespace Devart.Cryptography.PKI
 {
 	internal partial class DsaPrivateKey : CryptoKeyBase, IKeyMaterial, IKeyOperations
 	{
-		private DsaPublicKey cmb;
+		private DsaPublicKey publicKey;
 
 		private BigNumber privateValue;
 
 		public DsaPrivateKey(BigNumber p, BigNumber g, BigNumber q, BigNumber y, BigNumber x)
 		{
-			cmb = new DsaPublicKey(p, g, q, y);
+			publicKey = new DsaPublicKey(p, g, q, y);
 			privateValue = x;
 		}
 
@@ -23,7 +22,7 @@ namespace Devart.Cryptography.PKI
 
 		public override KeyParameters GetParameters()
 		{
-			return cmb;
+			return publicKey;
 		}
 
 		public BigNumber GetPrivateValue()
@@ -33,12 +32,12 @@ namespace Devart.Cryptography.PKI
 
 		public byte[] Sign(byte[] hash)
 		{
-			BigNumber k = GenerateInRange(cmb.Q);
-			BigNumber r = BigNumber.e(cmb.G.p(k, cmb.P), cmb.Q);
-			BigNumber s = BigNumber.e(BigNumber.m(k.i(cmb.Q), BigNumber.o(new BigNumber(hash), BigNumber.m(privateValue, r))), cmb.Q);
+			BigNumber k = GenerateInRange(publicKey.Q);
+			BigNumber r = BigNumber.Remainder(publicKey.G.ModPow(k, publicKey.P), publicKey.Q);
+			BigNumber s = BigNumber.Remainder(BigNumber.Multiply(k.ModInverse(publicKey.Q), BigNumber.Add(new BigNumber(hash), BigNumber.Multiply(privateValue, r))), publicKey.Q);
 			byte[] signature = new byte[hash.Length * 2];
-			byte[] rBytes = r.k();
-			byte[] sBytes = s.k();
+			byte[] rBytes = r.ToByteArray();
+			byte[] sBytes = s.ToByteArray();
 			Array.Copy(rBytes, 0, signature, hash.Length - rBytes.Length, rBytes.Length);
 			Array.Copy(sBytes, 0, signature, hash.Length * 2 - sBytes.Length, sBytes.Length);
 			return signature;
@@ -46,7 +45,7 @@ namespace Devart.Cryptography.PKI
 
 		public void Initialize(byte[] data, byte[] signature)
 		{
-			cmb.Verify(data, signature);
+			publicKey.Verify(data, signature);
 		}
 
 		public static DsaPrivateKey Generate(int bits, Random random)
@@ -61,24 +60,24 @@ namespace Devart.Cryptography.PKI
 			{
 				x = GenerateInRange(q);
 			}
-			while (BigNumber.i(x, one) || BigNumber.j(x, q));
-			BigNumber y = g.p(x, p);
+			while (BigNumber.LessThan(x, one) || BigNumber.GreaterOrEqual(x, q));
+			BigNumber y = g.ModPow(x, p);
 			return new DsaPrivateKey(p, g, q, y, x);
 		}
 
 		private static BigNumber GenerateInRange(BigNumber q)
 		{
 			BigNumber one = new BigNumber(1L);
-			byte[] bytes = new byte[(q.f() + 7) / 8 + 8];
+			byte[] bytes = new byte[(q.GetBitLength() + 7) / 8 + 8];
 			BigNumber value;
 			using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
 			{
 				do
 				{
 					rng.GetBytes(bytes);
-					value = BigNumber.e(new BigNumber(bytes), q);
+					value = BigNumber.Remainder(new BigNumber(bytes), q);
 				}
-				while (BigNumber.i(value, one));
+				while (BigNumber.LessThan(value, one));
 			}
 			return value;
 		}
@@ -86,11 +85,11 @@ namespace Devart.Cryptography.PKI
 		private static BigNumber[] GeneratePrimes(uint bits, int qBits, Random random)
 		{
 			BigNumber one = new BigNumber(1L);
-			l sieve = new l(16000);
-			uint count = sieve.a() - 1u;
+			PrimeSieve sieve = new PrimeSieve(16000);
+			uint count = sieve.GetListLength() - 1u;
 			BigNumber p = null;
 			BigNumber q = null;
-			q = BigNumber.cej(qBits, 20, random);
+			q = BigNumber.GenerateProbablePrime(qBits, 20, random);
 			long[] smallPrimes = new long[count];
 			long[] steps = new long[count];
 			long[] residues = new long[count];
@@ -99,30 +98,30 @@ namespace Devart.Cryptography.PKI
 			while (prime != 0)
 			{
 				smallPrimes[i] = prime;
-				prime = sieve.a(prime);
+				prime = sieve.NextPrime(prime);
 				i++;
 			}
 			for (i = 0; i < count; i++)
 			{
-				steps[i] = BigNumber.e(q, new BigNumber(smallPrimes[i])).j() * 2L % smallPrimes[i];
+				steps[i] = BigNumber.Remainder(q, new BigNumber(smallPrimes[i])).ToInt64() * 2L % smallPrimes[i];
 			}
 			while (true)
 			{
 				BigNumber candidate = new BigNumber();
-				candidate.cej((int)bits, random);
-				candidate.b(bits - 1u);
-				BigNumber offset = BigNumber.b(q, 1);
-				BigNumber twoQ = BigNumber.e(candidate, offset);
-				candidate = BigNumber.n(candidate, twoQ);
-				candidate = BigNumber.o(candidate, one);
-				if (candidate.f() > (long)(bits - 1u))
+				candidate.SetRandomBits((int)bits, random);
+				candidate.SetBit(bits - 1u);
+				BigNumber offset = BigNumber.ShiftLeft(q, 1);
+				BigNumber twoQ = BigNumber.Remainder(candidate, offset);
+				candidate = BigNumber.Subtract(candidate, twoQ);
+				candidate = BigNumber.Add(candidate, one);
+				if (candidate.GetBitLength() > (long)(bits - 1u))
 				{
 					int j;
 					for (j = 0; j < count; j++)
 					{
-						residues[j] = BigNumber.e(candidate, new BigNumber(smallPrimes[j])).j();
+						residues[j] = BigNumber.Remainder(candidate, new BigNumber(smallPrimes[j])).ToInt64();
 					}
-					twoQ = BigNumber.b(q, 1);
+					twoQ = BigNumber.ShiftLeft(q, 1);
 					for (i = 0; i < 16777216; i++)
 					{
 						bool noSmallFactor = true;
@@ -142,9 +141,9 @@ namespace Devart.Cryptography.PKI
 						}
 						if (noSmallFactor)
 						{
-							offset = BigNumber.m(twoQ, new BigNumber((long)i));
-							p = BigNumber.o(candidate, offset);
-							if (p.f() <= (long)bits && p.f(20))
+							offset = BigNumber.Multiply(twoQ, new BigNumber((long)i));
+							p = BigNumber.Add(candidate, offset);
+							if (p.GetBitLength() <= (long)bits && p.IsProbablePrime(20))
 							{
 								break;
 							}
@@ -166,24 +165,24 @@ namespace Devart.Cryptography.PKI
 		private static BigNumber FindGenerator(BigNumber q, BigNumber p, Random random)
 		{
 			BigNumber one = new BigNumber(1L);
-			BigNumber pMinusOne = BigNumber.n(p, new BigNumber(1L));
-			BigNumber cofactor = BigNumber.e(pMinusOne, q);
-			if (cofactor.j() != 0L)
+			BigNumber pMinusOne = BigNumber.Subtract(p, new BigNumber(1L));
+			BigNumber cofactor = BigNumber.Remainder(pMinusOne, q);
+			if (cofactor.ToInt64() != 0L)
 			{
 				return null;
 			}
-			cofactor = BigNumber.f(pMinusOne, q);
+			cofactor = BigNumber.Divide(pMinusOne, q);
 			BigNumber g;
 			do
 			{
 				g = new BigNumber();
-				g.cej(p.f(), random);
-				g = BigNumber.e(g, p);
-				g = g.p(cofactor, p);
+				g.SetRandomBits(p.GetBitLength(), random);
+				g = BigNumber.Remainder(g, p);
+				g = g.ModPow(cofactor, p);
 			}
-			while (!BigNumber.k(g, one));
-			pMinusOne = g.p(q, p);
-			if (BigNumber.k(pMinusOne, one))
+			while (!BigNumber.NotEqual(g, one));
+			pMinusOne = g.ModPow(q, p);
+			if (BigNumber.NotEqual(pMinusOne, one))
 			{
 				return null;
 			}

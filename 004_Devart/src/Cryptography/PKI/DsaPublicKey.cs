@@ -1,6 +1,4 @@
 using System;
-using Devart.Cryptography;
-using Devart.Cryptography.Devart.Data.PostgreSql193205;
 
 namespace Devart.Cryptography.PKI
 {
@@ -57,12 +55,12 @@ namespace Devart.Cryptography.PKI
 				return this.publicValue;
 			}
 		}
-		public override void WriteTo(g writer)
+		public override void WriteTo(KeyBlobWriter writer)
 		{
-			writer.ac(this.prime);
-			writer.ac(this.order);
-			writer.ac(this.generator);
-			writer.ac(this.publicValue);
+			writer.WriteMpint(this.prime);
+			writer.WriteMpint(this.order);
+			writer.WriteMpint(this.generator);
+			writer.WriteMpint(this.publicValue);
 		}
 		public void Verify(byte[] signature, byte[] digest)
 		{
@@ -76,13 +74,13 @@ namespace Devart.Cryptography.PKI
 			BigNumber s = new BigNumber(sBytes);
 			// w = s^-1 mod q, u1 = H*w mod q and u2 = r*w mod q. Then v = (g^u1 * y^u2 mod p) mod
 			// q must equal r.
-			BigNumber w = s.i(this.order);
-			BigNumber u1 = BigNumber.e(BigNumber.m(new BigNumber(digest), w), this.order);
-			BigNumber u2 = BigNumber.e(BigNumber.m(r, w), this.order);
-			BigNumber v = BigNumber.e(BigNumber.e(BigNumber.m(this.generator.p(u1, this.prime), this.publicValue.p(u2, this.prime)), this.prime), this.order);
-			if (BigNumber.k(v, r))
+			BigNumber w = s.ModInverse(this.order);
+			BigNumber u1 = BigNumber.Remainder(BigNumber.Multiply(new BigNumber(digest), w), this.order);
+			BigNumber u2 = BigNumber.Remainder(BigNumber.Multiply(r, w), this.order);
+			BigNumber v = BigNumber.Remainder(BigNumber.Remainder(BigNumber.Multiply(this.generator.ModPow(u1, this.prime), this.publicValue.ModPow(u2, this.prime)), this.prime), this.order);
+			if (BigNumber.NotEqual(v, r))
 			{
-				throw new k("Failed to verify");
+				throw new SignatureVerificationException("Failed to verify");
 			}
 		}
 	}

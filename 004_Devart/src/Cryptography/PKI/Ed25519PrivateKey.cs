@@ -6,7 +6,7 @@ namespace Devart.Cryptography.PKI
 {
 	internal partial class Ed25519PrivateKey : CryptoKeyBase, IKeyMaterial, IKeyOperations
 	{
-		private Ed25519PublicKey clj;
+		private Ed25519PublicKey publicKey;
 
 		private byte[] privateKey;
 
@@ -23,7 +23,7 @@ namespace Devart.Cryptography.PKI
 			{
 				throw new Exception("Invalid public key.");
 			}
-			clj = new Ed25519PublicKey(publicKey);
+			this.publicKey = new Ed25519PublicKey(publicKey);
 			this.privateKey = privateKey;
 		}
 
@@ -35,7 +35,7 @@ namespace Devart.Cryptography.PKI
 				throw new Exception("Invalid private key.");
 			}
 			this.privateKey = privateKey;
-			clj = new Ed25519PublicKey(DerivePublicKey(privateKey, replaceByte0));
+			publicKey = new Ed25519PublicKey(DerivePublicKey(privateKey, replaceByte0));
 		}
 
 		public override PublicKeyAlgorithm GetAlgorithm()
@@ -45,7 +45,7 @@ namespace Devart.Cryptography.PKI
 
 		public override KeyParameters GetParameters()
 		{
-			return clj;
+			return publicKey;
 		}
 
 		public byte[] GetPrivateKey()
@@ -57,7 +57,7 @@ namespace Devart.Cryptography.PKI
 		{
 			using (SHA512 hashAlgorithm = SHA512.Create())
 			{
-				EdScalarOps scalarOps = curve.GetEncoding();
+				EdScalarOps scalarOps = curve.GetScalarOps();
 				byte[] hash = hashAlgorithm.ComputeHash(privateKey);
 				hash[0] &= 248;
 				hash[31] &= 63;
@@ -67,13 +67,13 @@ namespace Devart.Cryptography.PKI
 				Buffer.BlockCopy(data, 0, buffer, 64, dataLength);
 				Buffer.BlockCopy(hash, 32, buffer, 32, 32);
 				byte[] nonce = hashAlgorithm.ComputeHash(buffer, 32, buffer.Length - 32);
-				nonce = scalarOps.a(nonce);
-				byte[] encodedR = curve.GetBasePoint().c(nonce).g();
+				nonce = scalarOps.Reduce(nonce);
+				byte[] encodedR = curve.GetBasePoint().Multiply(nonce).Encode();
 				Buffer.BlockCopy(encodedR, 0, buffer, 0, encodedR.Length);
-				Buffer.BlockCopy(clj.KeyBytes, 0, buffer, 32, 32);
+				Buffer.BlockCopy(publicKey.KeyBytes, 0, buffer, 32, 32);
 				byte[] challenge = hashAlgorithm.ComputeHash(buffer);
-				challenge = scalarOps.a(challenge);
-				byte[] s = scalarOps.a(challenge, hash, nonce);
+				challenge = scalarOps.Reduce(challenge);
+				byte[] s = scalarOps.MultiplyAdd(challenge, hash, nonce);
 				byte[] signature = new byte[64];
 				Buffer.BlockCopy(buffer, 0, signature, 0, 32);
 				Buffer.BlockCopy(s, 0, signature, 32, 32);
@@ -83,7 +83,7 @@ namespace Devart.Cryptography.PKI
 
 		public void Initialize(byte[] data, byte[] signature)
 		{
-			clj.Verify(data, signature);
+			publicKey.Verify(data, signature);
 		}
 
 		private byte[] DerivePublicKey(byte[] seed, bool hashSeed)
@@ -98,12 +98,12 @@ namespace Devart.Cryptography.PKI
 					hash[0] &= 248;
 					hash[31] &= 63;
 					hash[31] |= 64;
-					publicKey = curve.GetBasePoint().c(hash).g();
+					publicKey = curve.GetBasePoint().Multiply(hash).Encode();
 				}
 			}
 			else
 			{
-				return curve.GetEncoding().a(seed, EdEncodingFormat.g);
+				return curve.GetScalarOps().Reduce(seed, EdEncodingFormat.g);
 			}
 			return publicKey;
 		}
@@ -115,7 +115,7 @@ namespace Devart.Cryptography.PKI
 			{
 				return false;
 			}
-			return EdByteComparer.a(derived, publicKey) == 1;
+			return EdByteComparer.AreEqual(derived, publicKey) == 1;
 		}
 	}
 }

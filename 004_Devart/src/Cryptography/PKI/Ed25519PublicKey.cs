@@ -1,6 +1,4 @@
 using System;
-using Devart.Cryptography;
-using Devart.Cryptography.Devart.Data.PostgreSql193205;
 using Devart.Cryptography.Ed;
 
 namespace Devart.Cryptography.PKI
@@ -43,22 +41,22 @@ namespace Devart.Cryptography.PKI
 			// A signature is R (32 bytes) followed by S (32 bytes).
 			if (signature.Length != 64)
 			{
-				throw new k("Failed to verify: bad signature length.");
+				throw new SignatureVerificationException("Failed to verify: bad signature length.");
 			}
 			// The top three bits of S's last byte must be clear, which rejects any S of 2^253 or
 			// more.
 			if ((signature[63] & 224) != 0)
 			{
-				throw new k("Failed to verify: invalid signature.");
+				throw new SignatureVerificationException("Failed to verify: invalid signature.");
 			}
 			EdPoint publicPoint;
 			try
 			{
-				publicPoint = this.curve.GetField().a(this.keyBytes, true);
+				publicPoint = this.curve.GetCurve().DecodePoint(this.keyBytes, true);
 			}
 			catch (global::System.Exception ex)
 			{
-				throw new k("Failed to verify: " + ex.Message);
+				throw new SignatureVerificationException("Failed to verify: " + ex.Message);
 			}
 			byte[] rPart = new byte[32];
 			byte[] sPart = new byte[32];
@@ -74,22 +72,22 @@ namespace Devart.Cryptography.PKI
 			{
 				hash = sha.ComputeHash(hashInput);
 			}
-			hash = this.curve.GetEncoding().a(hash);
-			byte[] computed = this.curve.GetBasePoint().a(publicPoint, hash, sPart).g();
-			int comparison = EdByteComparer.a(rPart, computed);
+			hash = this.curve.GetScalarOps().Reduce(hash);
+			byte[] computed = this.curve.GetBasePoint().MultiplyAndSubtract(publicPoint, hash, sPart).Encode();
+			int comparison = EdByteComparer.AreEqual(rPart, computed);
 			// The encoded result must equal R; the comparer returns 1 on equality.
 			if (comparison != 1)
 			{
-				throw new k("Failed to verify");
+				throw new SignatureVerificationException("Failed to verify");
 			}
 		}
-		public override void WriteTo(g writer)
+		public override void WriteTo(KeyBlobWriter writer)
 		{
-			writer.a(this.keyBytes);
+			writer.WriteString(this.keyBytes);
 		}
 		public byte[] ComputeScalar(byte[] data)
 		{
-			return this.curve.GetEncoding().a(data, this.keyBytes);
+			return this.curve.GetScalarOps().Multiply(data, this.keyBytes);
 		}
 	}
 }

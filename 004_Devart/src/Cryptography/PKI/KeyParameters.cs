@@ -1,4 +1,3 @@
-using Devart.Cryptography.Devart.Data.PostgreSql193205;
 
 namespace Devart.Cryptography.PKI
 {
@@ -6,6 +5,6 @@ namespace Devart.Cryptography.PKI
 	{
 		public abstract PublicKeyAlgorithm Algorithm { get; }
 
-		public abstract void WriteTo(g writer);
+		public abstract void WriteTo(KeyBlobWriter writer);
 	}
 }

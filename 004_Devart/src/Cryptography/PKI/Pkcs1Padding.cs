@@ -1,13 +1,12 @@
 using System;
-using Devart.Cryptography.Devart.Data.PostgreSql193205;
 
 namespace Devart.Cryptography.PKI
 {
 	internal static class Pkcs1Padding
 	{
-		public static BigNumber b(BigNumber message, int length)
+		public static BigNumber Pad(BigNumber message, int length)
 		{
-			byte[] data = message.k();
+			byte[] data = message.ToByteArray();
 			if (data.Length > length - 11)
 			{
 				throw new ArgumentException("Message too long.");
@@ -22,12 +21,12 @@ namespace Devart.Cryptography.PKI
 			return new BigNumber(block);
 		}
 
-		public static BigNumber a(BigNumber padded, int blockType)
+		public static BigNumber Unpad(BigNumber padded, int blockType)
 		{
-			byte[] block = padded.k();
+			byte[] block = padded.ToByteArray();
 			if (block.Length == 0 || block[0] != blockType)
 			{
-				throw new k("Bad padding block type.");
+				throw new SignatureVerificationException("Bad padding block type.");
 			}
 			int i = 1;
 			while (i < block.Length && block[i] == 0xFF)
@@ -36,7 +35,7 @@ namespace Devart.Cryptography.PKI
 			}
 			if (i >= block.Length || block[i] != 0 || i < 9)
 			{
-				throw new k("Bad padding.");
+				throw new SignatureVerificationException("Bad padding.");
 			}
 			byte[] data = new byte[block.Length - i - 1];
 			Buffer.BlockCopy(block, i + 1, data, 0, data.Length);

@@ -1,4 +1,3 @@
-using Devart.Cryptography.Devart.Data.PostgreSql193205;
 using System;
 using System.Security.Cryptography;
 
@@ -6,7 +5,7 @@ namespace Devart.Cryptography.PKI
 {
 	internal partial class RsaPrivateKey : CryptoKeyBase, IKeyMaterial, IKeyOperations
 	{
-		private RsaPublicKey clw;
+		private RsaPublicKey publicKey;
 
 		private BigNumber privateExponent;
 
@@ -18,7 +17,7 @@ namespace Devart.Cryptography.PKI
 
 		public RsaPrivateKey(BigNumber exponent, BigNumber d, BigNumber modulus, BigNumber qinv, BigNumber p, BigNumber q)
 		{
-			clw = new RsaPublicKey(exponent, modulus);
+			publicKey = new RsaPublicKey(exponent, modulus);
 			privateExponent = d;
 			inverseQ = qinv;
 			primeP = p;
@@ -54,67 +53,67 @@ namespace Devart.Cryptography.PKI
 		{
 			BigNumber dp = ComputeCrtExponent(privateExponent, primeP);
 			BigNumber dq = ComputeCrtExponent(privateExponent, primeQ);
-			return ModPowCrt(new BigNumber(data), dp, dq).k();
+			return ModPowCrt(new BigNumber(data), dp, dq).ToByteArray();
 		}
 
 		public void Initialize(byte[] data, byte[] signature)
 		{
-			clw.Verify(data, signature);
+			publicKey.Verify(data, signature);
 		}
 
 		public byte[] Sign(byte[] data)
 		{
 			byte[] hash = new SHA1CryptoServiceProvider().ComputeHash(data);
-			byte[] digestInfo = new byte[hash.Length + DigestInfoPrefix.a.Length];
-			Array.Copy(DigestInfoPrefix.a, 0, digestInfo, 0, DigestInfoPrefix.a.Length);
-			Array.Copy(hash, 0, digestInfo, DigestInfoPrefix.a.Length, hash.Length);
+			byte[] digestInfo = new byte[hash.Length + DigestInfoPrefix.Sha1.Length];
+			Array.Copy(DigestInfoPrefix.Sha1, 0, digestInfo, 0, DigestInfoPrefix.Sha1.Length);
+			Array.Copy(hash, 0, digestInfo, DigestInfoPrefix.Sha1.Length, hash.Length);
 			BigNumber message = new BigNumber(digestInfo);
-			int length = (clw.Modulus.f() + 7) / 8;
-			message = Pkcs1Padding.b(message, length);
-			return Decrypt(message.k());
+			int length = (publicKey.Modulus.GetBitLength() + 7) / 8;
+			message = Pkcs1Padding.Pad(message, length);
+			return Decrypt(message.ToByteArray());
 		}
 
 		private BigNumber ModPowCrt(BigNumber value, BigNumber dp, BigNumber dq)
 		{
-			BigNumber mp = BigNumber.e(value, primeP).p(dp, primeP);
-			BigNumber mq = BigNumber.e(value, primeQ).p(dq, primeQ);
-			if (BigNumber.l(mp, mq))
+			BigNumber mp = BigNumber.Remainder(value, primeP).ModPow(dp, primeP);
+			BigNumber mq = BigNumber.Remainder(value, primeQ).ModPow(dq, primeQ);
+			if (BigNumber.AreEqual(mp, mq))
 			{
 				return mp;
 			}
-			BigNumber h = BigNumber.e(BigNumber.n(mq, mp), primeQ);
-			if (h.cej())
+			BigNumber h = BigNumber.Remainder(BigNumber.Subtract(mq, mp), primeQ);
+			if (h.IsNegative())
 			{
-				h = BigNumber.o(h, primeQ);
+				h = BigNumber.Add(h, primeQ);
 			}
-			h = BigNumber.e(BigNumber.m(h, inverseQ), primeQ);
-			return BigNumber.o(BigNumber.m(h, primeP), mp);
+			h = BigNumber.Remainder(BigNumber.Multiply(h, inverseQ), primeQ);
+			return BigNumber.Add(BigNumber.Multiply(h, primeP), mp);
 		}
 
 		public override KeyParameters GetParameters()
 		{
-			return clw;
+			return publicKey;
 		}
 
 		private static BigNumber ComputeCrtExponent(BigNumber d, BigNumber prime)
 		{
-			BigNumber primeMinusOne = BigNumber.n(prime, new BigNumber(1L));
-			return BigNumber.e(d, primeMinusOne);
+			BigNumber primeMinusOne = BigNumber.Subtract(prime, new BigNumber(1L));
+			return BigNumber.Remainder(d, primeMinusOne);
 		}
 
 		public System.Security.Cryptography.RSAParameters ExportParameters()
 		{
 			RSAParameters result = default(RSAParameters);
-			result.D = privateExponent.k();
-			result.Exponent = clw.Exponent.k();
-			result.Modulus = clw.Modulus.k();
-			result.P = primeQ.k();
-			result.Q = primeP.k();
+			result.D = privateExponent.ToByteArray();
+			result.Exponent = publicKey.Exponent.ToByteArray();
+			result.Modulus = publicKey.Modulus.ToByteArray();
+			result.P = primeQ.ToByteArray();
+			result.Q = primeP.ToByteArray();
 			BigNumber dp = ComputeCrtExponent(privateExponent, primeP);
 			BigNumber dq = ComputeCrtExponent(privateExponent, primeQ);
-			result.DP = dq.k();
-			result.DQ = dp.k();
-			result.InverseQ = inverseQ.k();
+			result.DP = dq.ToByteArray();
+			result.DQ = dp.ToByteArray();
+			result.InverseQ = inverseQ.ToByteArray();
 			return result;
 		}
 
@@ -134,35 +133,35 @@ namespace Devart.Cryptography.PKI
 			bool found = false;
 			while (!found)
 			{
-				p = BigNumber.cej(bits / 2, 64, random);
-				q = BigNumber.cej(bits - bits / 2, 64, random);
-				if (!BigNumber.l(p, BigNumber.cej(0)))
+				p = BigNumber.GenerateProbablePrime(bits / 2, 64, random);
+				q = BigNumber.GenerateProbablePrime(bits - bits / 2, 64, random);
+				if (!BigNumber.AreEqual(p, BigNumber.FromInt32(0)))
 				{
-					if (BigNumber.i(q, p))
+					if (BigNumber.LessThan(q, p))
 					{
 						temp = q;
 						q = p;
 						p = temp;
 					}
-					temp = p.h(q);
-					if (!BigNumber.k(temp, one))
+					temp = p.Gcd(q);
+					if (!BigNumber.NotEqual(temp, one))
 					{
-						BigNumber pMinusOne = BigNumber.n(p, one);
-						qMinusOne = BigNumber.n(q, one);
-						phi = BigNumber.m(pMinusOne, qMinusOne);
-						gcd = pMinusOne.h(qMinusOne);
-						BigNumber.f(phi, gcd);
-						exponent = BigNumber.b(one, 5);
-						exponent = BigNumber.n(exponent, one);
+						BigNumber pMinusOne = BigNumber.Subtract(p, one);
+						qMinusOne = BigNumber.Subtract(q, one);
+						phi = BigNumber.Multiply(pMinusOne, qMinusOne);
+						gcd = pMinusOne.Gcd(qMinusOne);
+						BigNumber.Divide(phi, gcd);
+						exponent = BigNumber.ShiftLeft(one, 5);
+						exponent = BigNumber.Subtract(exponent, one);
 						do
 						{
-							exponent = BigNumber.o(exponent, BigNumber.o(one, one));
-							temp = exponent.h(phi);
+							exponent = BigNumber.Add(exponent, BigNumber.Add(one, one));
+							temp = exponent.Gcd(phi);
 						}
-						while (BigNumber.k(temp, one));
-						d = exponent.i(phi);
-						modulus = BigNumber.m(p, q);
-						qinv = p.i(q);
+						while (BigNumber.NotEqual(temp, one));
+						d = exponent.ModInverse(phi);
+						modulus = BigNumber.Multiply(p, q);
+						qinv = p.ModInverse(q);
 						found = true;
 					}
 				}

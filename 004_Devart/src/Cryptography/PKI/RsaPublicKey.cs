@@ -1,7 +1,5 @@
 using System;
 using Devart.Common;
-using Devart.Cryptography;
-using Devart.Cryptography.Devart.Data.PostgreSql193205;
 
 namespace Devart.Cryptography.PKI
 {
@@ -44,36 +42,36 @@ namespace Devart.Cryptography.PKI
 		/// </summary>
 		public void Verify(byte[] signature, byte[] expected)
 		{
-			if (BigNumber.k(this.ApplyPublicKey(signature), new BigNumber(expected)))
+			if (BigNumber.NotEqual(this.ApplyPublicKey(signature), new BigNumber(expected)))
 			{
-				throw new k("Failed to verify");
+				throw new SignatureVerificationException("Failed to verify");
 			}
 		}
 		private BigNumber ApplyPublicKey(byte[] signature)
 		{
-			return new BigNumber(signature).p(this.exponent, this.modulus);
+			return new BigNumber(signature).ModPow(this.exponent, this.modulus);
 		}
 		public void VerifyDigest(byte[] signature, byte[] digest)
 		{
 			// Strips PKCS#1 type-1 padding. What remains must be exactly the DigestInfo prefix
 			// plus the digest, byte for byte.
-			byte[] decoded = Pkcs1Padding.a(this.ApplyPublicKey(signature), 1).k();
-			if (decoded.Length != DigestInfoPrefix.a.Length + digest.Length)
+			byte[] decoded = Pkcs1Padding.Unpad(this.ApplyPublicKey(signature), 1).ToByteArray();
+			if (decoded.Length != DigestInfoPrefix.Sha1.Length + digest.Length)
 			{
-				throw new k("result is too short");
+				throw new SignatureVerificationException("result is too short");
 			}
 			byte[] expected = new byte[decoded.Length];
-			global::System.Buffer.BlockCopy((global::System.Array)DigestInfoPrefix.a, 0, (global::System.Array)expected, 0, DigestInfoPrefix.a.Length);
-			global::System.Buffer.BlockCopy((global::System.Array)digest, 0, (global::System.Array)expected, DigestInfoPrefix.a.Length, digest.Length);
-			if (BinaryHelper.a(expected, decoded) != 0)
+			global::System.Buffer.BlockCopy((global::System.Array)DigestInfoPrefix.Sha1, 0, (global::System.Array)expected, 0, DigestInfoPrefix.Sha1.Length);
+			global::System.Buffer.BlockCopy((global::System.Array)digest, 0, (global::System.Array)expected, DigestInfoPrefix.Sha1.Length, digest.Length);
+			if (BinaryHelper.Compare(expected, decoded) != 0)
 			{
-				throw new k("failed to verify");
+				throw new SignatureVerificationException("failed to verify");
 			}
 		}
-		public override void WriteTo(g writer)
+		public override void WriteTo(KeyBlobWriter writer)
 		{
-			writer.ac(this.exponent);
-			writer.ac(this.modulus);
+			writer.WriteMpint(this.exponent);
+			writer.WriteMpint(this.modulus);
 		}
 	}
 }

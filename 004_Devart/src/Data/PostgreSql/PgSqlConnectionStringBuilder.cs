@@ -4,11 +4,11 @@ using System.ComponentModel;
 using System.ComponentModel.Design.Serialization;
 using System.Reflection;
 using System.Globalization;
-using Devart.Common.Devart.Data.PostgreSql193205;
+using Devart.Common;
 
 namespace Devart.Data.PostgreSql
 {
-  internal class PgSqlConnectionStringBuilder : Common.x
+  internal class PgSqlConnectionStringBuilder : ConnectionStringBuilderBase
   {
 
     #region Converters
@@ -268,73 +268,73 @@ namespace Devart.Data.PostgreSql
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Pooling")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_Pooling")]
+    [ResourceDescription("DbConnectionString_Pooling")]
     [DisplayName("Pooling")]
     public bool Pooling
     {
       get { return pooling; }
-      set { this.a("Pooling", value); pooling = value; }
+      set { this.SetValue("Pooling", value); pooling = value; }
     }
 
     private int minPoolSize;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Pooling")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_MinPoolSize")]
+    [ResourceDescription("DbConnectionString_MinPoolSize")]
     [DisplayName("Min Pool Size")]
     public int MinPoolSize
     {
       get { return minPoolSize; }
-      set { this.a("Min Pool Size", value); minPoolSize = value; }
+      set { this.SetValue("Min Pool Size", value); minPoolSize = value; }
     }
 
     private int maxPoolSize = 100;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Pooling")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_MaxPoolSize")]
+    [ResourceDescription("DbConnectionString_MaxPoolSize")]
     [DisplayName("Max Pool Size")]
     public int MaxPoolSize
     {
       get { return maxPoolSize; }
-      set { this.a("Max Pool Size", value); maxPoolSize = value; }
+      set { this.SetValue("Max Pool Size", value); maxPoolSize = value; }
     }
 
     private int connectionLifetime;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Pooling")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_ConnectionLifetime")]
+    [ResourceDescription("DbConnectionString_ConnectionLifetime")]
     [DisplayName("Connection Lifetime")]
     public int ConnectionLifetime
     {
       get { return connectionLifetime; }
-      set { this.a("Connection Lifetime", value); connectionLifetime = value; }
+      set { this.SetValue("Connection Lifetime", value); connectionLifetime = value; }
     }
 
     private string userId = "";
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Security")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_UserId")]
+    [ResourceDescription("DbConnectionString_UserId")]
     [DisplayName("User Id")]
     public string UserId
     {
       get { return userId; }
-      set { this.b("User Id", value); userId = value; }
+      set { this.SetValue("User Id", value); userId = value; }
     }
 
     private string password = "";
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Security")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_Password")]
+    [ResourceDescription("DbConnectionString_Password")]
     [PasswordPropertyText(true)]
     [DisplayName("Password")]
     public string Password
     {
       get { return password; }
-      set { this.b("Password", value); password = value; }
+      set { this.SetValue("Password", value); password = value; }
     }
 
     private string host = "";
@@ -343,12 +343,12 @@ namespace Devart.Data.PostgreSql
       "System.Drawing.Design.UITypeEditor, System.Drawing, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
     [RefreshProperties(RefreshProperties.All)]
     [Category("Source")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_Host")]
+    [ResourceDescription("DbConnectionString_Host")]
     [DisplayName("Host")]
     public string Host
     {
       get { return host; }
-      set { this.b("Host", value); host = value; }
+      set { this.SetValue("Host", value); host = value; }
     }
 
     private string database = "";
@@ -357,49 +357,49 @@ namespace Devart.Data.PostgreSql
       "System.Drawing.Design.UITypeEditor, System.Drawing, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
     [RefreshProperties(RefreshProperties.All)]
     [Category("Source")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_Database")]
+    [ResourceDescription("DbConnectionString_Database")]
     [DisplayName("Database")]
     public string Database
     {
       get { return database; }
-      set { this.b("Database", value); database = value; }
+      set { this.SetValue("Database", value); database = value; }
     }
 
     private int port = 5432;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Source")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_Port")]
+    [ResourceDescription("DbConnectionString_Port")]
     [DefaultValue(5432)]
     [DisplayName("Port")]
     public int Port
     {
       get { return port; }
-      set { this.a("Port", value); port = value; }
+      set { this.SetValue("Port", value); port = value; }
     }
 
     private int connectionTimeout = 15;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Initialization")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_ConnectionTimeout")]
+    [ResourceDescription("DbConnectionString_ConnectionTimeout")]
     [DisplayName("Connection Timeout")]
     public int ConnectionTimeout
     {
       get { return connectionTimeout; }
-      set { this.a("Connection Timeout", value); connectionTimeout = value; }
+      set { this.SetValue("Connection Timeout", value); connectionTimeout = value; }
     }
 
     private int defaultCommandTimeout = 30;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Initialization")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_DefaultCommandTimeout")]
+    [ResourceDescription("DbConnectionString_DefaultCommandTimeout")]
     [DisplayName("Default Command Timeout")]
     public int DefaultCommandTimeout
     {
       get { return defaultCommandTimeout; }
-      set { this.a("Default Command Timeout", value); defaultCommandTimeout = value; }
+      set { this.SetValue("Default Command Timeout", value); defaultCommandTimeout = value; }
     }
 
     private string charset = "";
@@ -408,36 +408,36 @@ namespace Devart.Data.PostgreSql
       "System.Drawing.Design.UITypeEditor, System.Drawing, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
     [RefreshProperties(RefreshProperties.All)]
     [Category("Initialization")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_CharSet")]
+    [ResourceDescription("DbConnectionString_CharSet")]
     [DisplayName("Character Set")]
     public string Charset
     {
       get { return charset; }
-      set { this.b("Character Set", value); charset = value; }
+      set { this.SetValue("Character Set", value); charset = value; }
     }
 
     private ProtocolVersion protocol = ProtocolVersion.Undefined;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Initialization")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_Protocol")]
+    [ResourceDescription("DbConnectionString_Protocol")]
     [DisplayName("Protocol")]
     public ProtocolVersion Protocol
     {
       get { return protocol; }
-      set { this.b("Protocol", ProtocolToString(value)); protocol = value; }
+      set { this.SetValue("Protocol", ProtocolToString(value)); protocol = value; }
     }
 
     private bool unicode;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Initialization")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_Unicode")]
+    [ResourceDescription("DbConnectionString_Unicode")]
     [DisplayName("Unicode")]
     public bool Unicode
     {
       get { return unicode; }
-      set { this.a("Unicode", value); unicode = value; }
+      set { this.SetValue("Unicode", value); unicode = value; }
     }
 
 
@@ -447,12 +447,12 @@ namespace Devart.Data.PostgreSql
       "System.Drawing.Design.UITypeEditor, System.Drawing, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
     [RefreshProperties(RefreshProperties.All)]
     [Category("Source")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_InitialSchema")]
+    [ResourceDescription("DbConnectionString_InitialSchema")]
     [DisplayName("Initial Schema")]
     public string Schema
     {
       get { return schema; }
-      set { this.b("Initial Schema", value); schema = value; }
+      set { this.SetValue("Initial Schema", value); schema = value; }
     }
 
 
@@ -460,85 +460,85 @@ namespace Devart.Data.PostgreSql
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Security")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_PersistSecurityInfo")]
+    [ResourceDescription("DbConnectionString_PersistSecurityInfo")]
     [DisplayName("Persist Security Info")]
     public bool PersistSecurityInfo
     {
       get { return persistSecurityInfo; }
-      set { this.a("Persist Security Info", value); persistSecurityInfo = value; }
+      set { this.SetValue("Persist Security Info", value); persistSecurityInfo = value; }
     }
 
     private bool integratedSecurity;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Security")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("PgSqlConnectionString_IntegratedSecurity")]
+    [ResourceDescription("PgSqlConnectionString_IntegratedSecurity")]
     [DisplayName("Integrated Security")]
     public bool IntegratedSecurity
     {
       get { return integratedSecurity; }
-      set { this.a("Integrated Security", value); integratedSecurity = value; }
+      set { this.SetValue("Integrated Security", value); integratedSecurity = value; }
     }
 
     private string sshHost = "";
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("SSH")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("SshOptions_Host")]
+    [ResourceDescription("SshOptions_Host")]
     [DisplayName("SSH Host")]
     public string SshHost
     {
       get { return sshHost; }
-      set { this.b("SSH Host", value); sshHost = value; }
+      set { this.SetValue("SSH Host", value); sshHost = value; }
     }
 
     private int sshPort = 22;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("SSH")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("SshOptions_Port")]
+    [ResourceDescription("SshOptions_Port")]
     [DisplayName("SSH Port")]
     public int SshPort
     {
       get { return sshPort; }
-      set { this.a("SSH Port", value); sshPort = value; }
+      set { this.SetValue("SSH Port", value); sshPort = value; }
     }
 
     private string sshUser = "";
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("SSH")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("SshOptions_User")]
+    [ResourceDescription("SshOptions_User")]
     [DisplayName("SSH User")]
     public string SshUser
     {
       get { return sshUser; }
-      set { this.b("SSH User", value); sshUser = value; }
+      set { this.SetValue("SSH User", value); sshUser = value; }
     }
 
     private string sshPassword = "";
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("SSH")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("SshOptions_Password")]
+    [ResourceDescription("SshOptions_Password")]
     [PasswordPropertyText(true)]
     [DisplayName("SSH Password")]
     public string SshPassword
     {
       get { return sshPassword; }
-      set { this.b("SSH Password", value); sshPassword = value; }
+      set { this.SetValue("SSH Password", value); sshPassword = value; }
     }
 
     private string sshCipherList = "";
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("SSH")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("SshOptions_CipherList")]
+    [ResourceDescription("SshOptions_CipherList")]
     [DisplayName("SSH Cipher List")]
     public string SshCipherList
     {
       get { return sshCipherList; }
-      set { this.b("SSH Cipher List", value); sshCipherList = value; }
+      set { this.SetValue("SSH Cipher List", value); sshCipherList = value; }
     }
 
     private string sshPrivateKey = "";
@@ -547,37 +547,37 @@ namespace Devart.Data.PostgreSql
       "System.Drawing.Design.UITypeEditor, System.Drawing, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
     [RefreshProperties(RefreshProperties.All)]
     [Category("SSH")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("SshOptions_PrivateKey")]
+    [ResourceDescription("SshOptions_PrivateKey")]
     [DisplayName("SSH Private Key")]
     public string SshPrivateKey
     {
       get { return sshPrivateKey; }
-      set { this.b("SSH Private Key", value); sshPrivateKey = value; }
+      set { this.SetValue("SSH Private Key", value); sshPrivateKey = value; }
     }
 
     private string sshPassphrase = "";
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("SSH")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("")]
+    [ResourceDescription("")]
     [PasswordPropertyText(true)]
     [DisplayName("SSH Passphrase")]
     public string SshPassphrase
     {
       get { return sshPassphrase; }
-      set { this.b("SSH Passphrase", value); sshPassphrase = value; }
+      set { this.SetValue("SSH Passphrase", value); sshPassphrase = value; }
     }
 
     private SshAuthenticationType sshAuthenticationType = SshAuthenticationType.Password;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("SSH")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("SshOptions_AuthenticationType")]
+    [ResourceDescription("SshOptions_AuthenticationType")]
     [DisplayName("SSH Authentication Type")]
     public SshAuthenticationType SshAuthenticationType
     {
       get { return sshAuthenticationType; }
-      set { this.b("SSH Authentication Type", value.ToString()); sshAuthenticationType = value; }
+      set { this.SetValue("SSH Authentication Type", value.ToString()); sshAuthenticationType = value; }
     }
 
     private string sshHostKey = "";
@@ -586,48 +586,48 @@ namespace Devart.Data.PostgreSql
       "System.Drawing.Design.UITypeEditor, System.Drawing, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
     [RefreshProperties(RefreshProperties.All)]
     [Category("SSH")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("SshOptions_HostKey")]
+    [ResourceDescription("SshOptions_HostKey")]
     [DisplayName("SSH Host Key")]
     public string SshHostKey
     {
       get { return sshHostKey; }
-      set { this.b("SSH Host Key", value.ToString()); sshHostKey = value; }
+      set { this.SetValue("SSH Host Key", value.ToString()); sshHostKey = value; }
     }
 
     private bool sshStrictHostKeyChecking = false;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("SSH")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("SshOptions_Strict_Host_Key_Checking")]
+    [ResourceDescription("SshOptions_Strict_Host_Key_Checking")]
     [DisplayName("SSH Strict Host Key Checking")]
     public bool SshStrictHostKeyChecking
     {
       get { return sshStrictHostKeyChecking; }
-      set { this.b("SSH Strict Host Key Checking", value.ToString()); sshStrictHostKeyChecking = value; }
+      set { this.SetValue("SSH Strict Host Key Checking", value.ToString()); sshStrictHostKeyChecking = value; }
     }
 
     private SslMode sslMode = SslMode.Disable;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("SSL")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("SslOptions_SSLMode")]
+    [ResourceDescription("SslOptions_SSLMode")]
     [DisplayName("SSLMode")]
     public SslMode SslMode
     {
       get { return sslMode; }
-      set { this.b("SSLMode", SslModeToString(value)); sslMode = value; }
+      set { this.SetValue("SSLMode", SslModeToString(value)); sslMode = value; }
     }
 
     private string sslCipherList = "";
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("SSL")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("SslOptions_CipherList")]
+    [ResourceDescription("SslOptions_CipherList")]
     [DisplayName("SSL Cipher List")]
     public string SslCipherList
     {
       get { return sslCipherList; }
-      set { this.b("SSL Cipher List", value); sslCipherList = value; }
+      set { this.SetValue("SSL Cipher List", value); sslCipherList = value; }
     }
 
     private string sslCACert = "";
@@ -636,12 +636,12 @@ namespace Devart.Data.PostgreSql
       "System.Drawing.Design.UITypeEditor, System.Drawing, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
     [RefreshProperties(RefreshProperties.All)]
     [Category("SSL")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("SslOptions_CACert")]
+    [ResourceDescription("SslOptions_CACert")]
     [DisplayName("SSL CA Cert")]
     public string SslCACert
     {
       get { return sslCACert; }
-      set { this.b("SSL CA Cert", value); sslCACert = value; }
+      set { this.SetValue("SSL CA Cert", value); sslCACert = value; }
     }
 
     private string sslCert = "";
@@ -650,12 +650,12 @@ namespace Devart.Data.PostgreSql
       "System.Drawing.Design.UITypeEditor, System.Drawing, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
     [RefreshProperties(RefreshProperties.All)]
     [Category("SSL")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("SslOptions_Cert")]
+    [ResourceDescription("SslOptions_Cert")]
     [DisplayName("SSL Cert")]
     public string SslCert
     {
       get { return sslCert; }
-      set { this.b("SSL Cert", value); sslCert = value; }
+      set { this.SetValue("SSL Cert", value); sslCert = value; }
     }
 
     private string sslKey = "";
@@ -664,24 +664,24 @@ namespace Devart.Data.PostgreSql
       "System.Drawing.Design.UITypeEditor, System.Drawing, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
     [RefreshProperties(RefreshProperties.All)]
     [Category("SSL")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("SslOptions_Key")]
+    [ResourceDescription("SslOptions_Key")]
     [DisplayName("SSL Key")]
     public string SslKey
     {
       get { return sslKey; }
-      set { this.b("SSL Key", value); sslKey = value; }
+      set { this.SetValue("SSL Key", value); sslKey = value; }
     }
 
     private string sslTlsProtocol = "";
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("SSL")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("SslOptions_TlsProtocol")]
+    [ResourceDescription("SslOptions_TlsProtocol")]
     [DisplayName("SSL TLS Protocol")]
     public string SslTlsProtocol
     {
       get { return sslTlsProtocol; }
-      set { this.b("SSL TLS Protocol", value); sslTlsProtocol = value; }
+      set { this.SetValue("SSL TLS Protocol", value); sslTlsProtocol = value; }
     }
 
     private bool sslOld = false;
@@ -689,85 +689,85 @@ namespace Devart.Data.PostgreSql
     protected bool SslOld
     {
       get { return sslOld; }
-      set { this.a("SSL Old", value); sslOld = value; }
+      set { this.SetValue("SSL Old", value); sslOld = value; }
     }
 
-    private Devart.Common.bv proxyOptions = new Devart.Common.bv("", 3128, "", "");
+    private ProxyOptions proxyOptions = new ProxyOptions("", 3128, "", "");
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Proxy Options")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("ProxyOptions_Host")]
+    [ResourceDescription("ProxyOptions_Host")]
     [DisplayName("Proxy Host")]
     public string ProxyHost
     {
-      get { return proxyOptions.b(); }
-      set { this.b("Proxy Host", value); proxyOptions.a(value); }
+      get { return proxyOptions.GetHost(); }
+      set { this.SetValue("Proxy Host", value); proxyOptions.SetHost(value); }
     }
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Proxy Options")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("ProxyOptions_Port")]
+    [ResourceDescription("ProxyOptions_Port")]
     [DisplayName("Proxy Port")]
     public int ProxyPort
     {
-      get { return proxyOptions.c(); }
-      set { this.a("Proxy Port", value); proxyOptions.a(value); }
+      get { return proxyOptions.GetPort(); }
+      set { this.SetValue("Proxy Port", value); proxyOptions.SetPort(value); }
     }
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Proxy Options")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("ProxyOptions_User")]
+    [ResourceDescription("ProxyOptions_User")]
     [DisplayName("Proxy User")]
     public string ProxyUser
     {
-      get { return proxyOptions.d(); }
-      set { this.b("Proxy User", value); proxyOptions.b(value); }
+      get { return proxyOptions.GetUser(); }
+      set { this.SetValue("Proxy User", value); proxyOptions.SetUser(value); }
     }
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Proxy Options")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("ProxyOptions_Password")]
+    [ResourceDescription("ProxyOptions_Password")]
     [DisplayName("Proxy Password")]
     public string ProxyPassword
     {
-      get { return proxyOptions.e(); }
-      set { this.b("Proxy Password", value); proxyOptions.c(value); }
+      get { return proxyOptions.GetPassword(); }
+      set { this.SetValue("Proxy Password", value); proxyOptions.SetPassword(value); }
     }
 
     private bool enlist = true;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Behaviour")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_Enlist")]
+    [ResourceDescription("DbConnectionString_Enlist")]
     [DisplayName("Enlist")]
     public bool Enlist
     {
       get { return enlist; }
-      set { this.a("Enlist", value); enlist = value; }
+      set { this.SetValue("Enlist", value); enlist = value; }
     }
 
     private bool transactionScopeLocal = false;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Behaviour")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_TransactionScopeLocal")]
+    [ResourceDescription("DbConnectionString_TransactionScopeLocal")]
     [DisplayName("Transaction Scope Local")]
     public bool TransactionScopeLocal
     {
       get { return transactionScopeLocal; }
-      set { this.a("Transaction Scope Local", value); transactionScopeLocal = value; }
+      set { this.SetValue("Transaction Scope Local", value); transactionScopeLocal = value; }
     }
 
     private bool allowDateTimeOffset = false;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Behaviour")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("PgSqlConnectionString_AllowDateTimeOffset")]
+    [ResourceDescription("PgSqlConnectionString_AllowDateTimeOffset")]
     [DisplayName("AllowDateTimeOffset")]
     public bool AllowDateTimeOffset
     {
       get { return allowDateTimeOffset; }
-      set { this.a("AllowDateTimeOffset", value); allowDateTimeOffset = value; }
+      set { this.SetValue("AllowDateTimeOffset", value); allowDateTimeOffset = value; }
     }
 
     private int keepAlive = 0;
@@ -775,84 +775,84 @@ namespace Devart.Data.PostgreSql
     [DefaultValue(0)]
     [RefreshProperties(RefreshProperties.All)]
     [Category("Initialization")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("PgSqlConnectionString_KeepAlive")]
+    [ResourceDescription("PgSqlConnectionString_KeepAlive")]
     [DisplayName("Keep Alive")]
     public int KeepAlive
     {
       get { return keepAlive; }
-      set { this.a("Keep Alive", value); keepAlive = value; }
+      set { this.SetValue("Keep Alive", value); keepAlive = value; }
     }
 
     private bool unpreparedExecute = false;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Behaviour")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("PgSqlConnectionString_UnpreparedExecute")]
+    [ResourceDescription("PgSqlConnectionString_UnpreparedExecute")]
     [DisplayName("Unprepared Execute")]
     public bool UnpreparedExecute
     {
       get { return unpreparedExecute; }
-      set { this.a("Unprepared Execute", value); unpreparedExecute = value; }
+      set { this.SetValue("Unprepared Execute", value); unpreparedExecute = value; }
     }
 
     private bool ignoreUnnamedParameters = false;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Behaviour")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("PgSqlConnectionString_IgnoreUnnamedParameters")]
+    [ResourceDescription("PgSqlConnectionString_IgnoreUnnamedParameters")]
     [DisplayName("Ignore Unnamed Parameters")]
     public bool IgnoreUnnamedParameters
     {
       get { return ignoreUnnamedParameters; }
-      set { this.a("Ignore Unnamed Parameters", value); ignoreUnnamedParameters = value; }
+      set { this.SetValue("Ignore Unnamed Parameters", value); ignoreUnnamedParameters = value; }
     }
 
     private bool defaultFetchAll = true;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Initialization")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("PgSqlConnectionString_DefaultFetchAll")]
+    [ResourceDescription("PgSqlConnectionString_DefaultFetchAll")]
     [DisplayName("Default FetchAll")]
     public bool DefaultFetchAll
     {
       get { return defaultFetchAll; }
-      set { this.a("Default FetchAll", value); defaultFetchAll = value; }
+      set { this.SetValue("Default FetchAll", value); defaultFetchAll = value; }
     }
 
     private string applicationName = "";
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Initialization")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("PgSqlConnectionString_ApplicationName")]
+    [ResourceDescription("PgSqlConnectionString_ApplicationName")]
     [DisplayName("ApplicationName")]
     public string ApplicationName
     {
       get { return applicationName; }
-      set { this.b("ApplicationName", value); applicationName = value; }
+      set { this.SetValue("ApplicationName", value); applicationName = value; }
     }
 
     private bool validateConnection = false;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Behaviour")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("DbConnectionString_ValidateConnection")]
+    [ResourceDescription("DbConnectionString_ValidateConnection")]
     [DisplayName("Validate Connection")]
     public bool ValidateConnection
     {
       get { return validateConnection; }
-      set { this.a("Validate Connection", value); validateConnection = value; }
+      set { this.SetValue("Validate Connection", value); validateConnection = value; }
     }
 
     private TransactionErrorBehavior transactionErrorBehavior = TransactionErrorBehavior.None;
 
     [RefreshProperties(RefreshProperties.All)]
     [Category("Behaviour")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("PgSqlConnectionString_TransactionErrorBehavior")]
+    [ResourceDescription("PgSqlConnectionString_TransactionErrorBehavior")]
     [DisplayName("Transaction Error Behavior")]
     public TransactionErrorBehavior TransactionErrorBehavior
     {
       get { return transactionErrorBehavior; }
-      set { this.b("Transaction Error Behavior", TransactionErrorBehaviorToString(value)); transactionErrorBehavior = value; }
+      set { this.SetValue("Transaction Error Behavior", TransactionErrorBehaviorToString(value)); transactionErrorBehavior = value; }
     }
 
     private bool joinStatementNotices = true;
@@ -860,12 +860,12 @@ namespace Devart.Data.PostgreSql
     [DefaultValue(true)]
     [RefreshProperties(RefreshProperties.All)]
     [Category("Behaviour")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("PgSqlConnectionString_JoinStatementNotices")]
+    [ResourceDescription("PgSqlConnectionString_JoinStatementNotices")]
     [DisplayName("Join Statement Notices")]
     public bool JoinStatementNotices
     {
       get { return joinStatementNotices; }
-      set { this.a("Join Statement Notices", value); joinStatementNotices = value; }
+      set { this.SetValue("Join Statement Notices", value); joinStatementNotices = value; }
     }
 
     private bool forceIPv4 = false;
@@ -873,12 +873,12 @@ namespace Devart.Data.PostgreSql
     [DefaultValue(false)]
     [RefreshProperties(RefreshProperties.All)]
     [Category("Behaviour")]
-    [Devart.Common.Devart.Data.PostgreSql193205.a("PgSqlConnectionString_ForceIPv4")]
+    [ResourceDescription("PgSqlConnectionString_ForceIPv4")]
     [DisplayName("Force IPv4")]
     public bool ForceIPv4
     {
       get { return forceIPv4; }
-      set { this.a("force IPv4", value); forceIPv4 = value; }
+      set { this.SetValue("force IPv4", value); forceIPv4 = value; }
     }
 
     #endregion
@@ -893,7 +893,7 @@ namespace Devart.Data.PostgreSql
 
     public PgSqlConnectionStringBuilder(string connectionString) : base()
     {
-      aqx = "";
+      initializationCommand = "";
       if (connectionString != null)
       {
         if (connectionString != "")
@@ -912,16 +912,16 @@ namespace Devart.Data.PostgreSql
 
     internal void ClearPropertyDescriptors()
     {
-       b();
+       ResetPropertyDescriptors();
     }
 
     public override bool ContainsKey(string keyword)
     {
-      Devart.Common.j.a(keyword, "keyword");
+      Utils.CheckArgumentNull(keyword, "keyword");
       return keywords.ContainsKey(keyword);
     }
 
-    public override bool EquivalentTo(Common.x connectionStringBuilder, bool loginOnly)
+    public override bool EquivalentTo(ConnectionStringBuilderBase connectionStringBuilder, bool loginOnly)
     {
       if (connectionStringBuilder.GetType() != typeof(PgSqlConnectionStringBuilder))
         return false;
@@ -932,10 +932,10 @@ namespace Devart.Data.PostgreSql
       if (loginOnly)
       {
         return (Password == connectionString.Password &&
-                Devart.Common.j.c(UserId, connectionString.UserId, true) &&
-                Devart.Common.j.c(Host, connectionString.Host, true) &&
+                Utils.StringEquals(UserId, connectionString.UserId, true) &&
+                Utils.StringEquals(Host, connectionString.Host, true) &&
                 Port == connectionString.Port &&
-                Devart.Common.j.c(Database, connectionString.Database, true));
+                Utils.StringEquals(Database, connectionString.Database, true));
       }
 
       return base.EquivalentTo((System.Data.Common.DbConnectionStringBuilder)connectionStringBuilder);
@@ -1041,9 +1041,9 @@ namespace Devart.Data.PostgreSql
         case Keywords.ValidateConnection:
           return ValidateConnection;
         case Keywords.InitializationCommand:
-          return  d();
+          return  GetInitializationCommand();
         case Keywords.RunOnceCommand:
-          return  e();
+          return  GetRunOnceCommand();
         case Keywords.TransactionErrorBehavior:
           return TransactionErrorBehavior;
         case Keywords.JoinStatementNotices:
@@ -1051,7 +1051,7 @@ namespace Devart.Data.PostgreSql
         case Keywords.ForceIPv4:
           return ForceIPv4;
         default:
-          throw new NotSupportedException(Devart.Common.Devart.Data.PostgreSql193205.d.a("KeywordNotSupported",
+          throw new NotSupportedException(ResourceStrings.GetString("KeywordNotSupported",
             PgSqlConnectionStringBuilder.validKeywords[(int)index]));
       }
     }
@@ -1065,12 +1065,12 @@ namespace Devart.Data.PostgreSql
 
     private Keywords GetIndex(string keyword)
     {
-      Devart.Common.j.a(keyword, "keyword");
+      Utils.CheckArgumentNull(keyword, "keyword");
       object index;
-      if (Devart.Common.j.a(keywords, keyword, out index))
+      if (Utils.TryGetValue(keywords, keyword, out index))
         return (Keywords)index;
 
-      throw new NotSupportedException(Devart.Common.Devart.Data.PostgreSql193205.d.a("KeywordNotSupported", keyword));
+      throw new NotSupportedException(ResourceStrings.GetString("KeywordNotSupported", keyword));
     }
 
     protected override void GetProperties(Hashtable propertyDescriptors)
@@ -1095,10 +1095,10 @@ namespace Devart.Data.PostgreSql
           continue;
 
         Attribute[] attributes = GetAttributeArrayFromCollection(originalPropertyDescriptor.Attributes);
-        var descriptor2 = new Devart.Common.Devart.Data.PostgreSql193205.b(originalPropertyDescriptor.Name,
+        var descriptor2 = new ConnectionStringPropertyDescriptor(originalPropertyDescriptor.Name,
           originalPropertyDescriptor.ComponentType,
           originalPropertyDescriptor.PropertyType, isReadOnly, attributes);
-        descriptor2.a(integratedSecurityProperty);
+        descriptor2.SetRefreshOnChange(integratedSecurityProperty);
         propertyDescriptors[displayName] = descriptor2;
       }
 
@@ -1107,9 +1107,9 @@ namespace Devart.Data.PostgreSql
 
     public override bool Remove(string keyword)
     {
-      Devart.Common.j.a(keyword, "keyword");
+      Utils.CheckArgumentNull(keyword, "keyword");
       object index;
-      if (Devart.Common.j.a(keywords, keyword, out index))
+      if (Utils.TryGetValue(keywords, keyword, out index))
       {
         base.Remove(PgSqlConnectionStringBuilder.validKeywords[(int)index]);
         Reset((Keywords)index);
@@ -1222,16 +1222,16 @@ namespace Devart.Data.PostgreSql
           sslOld = false;
           break;
         case Keywords.ProxyHost:
-          proxyOptions.a("");
+          proxyOptions.SetHost("");
           break;
         case Keywords.ProxyPort:
-          proxyOptions.a(3128);
+          proxyOptions.SetPort(3128);
           break;
         case Keywords.ProxyUser:
-          proxyOptions.b("");
+          proxyOptions.SetUser("");
           break;
         case Keywords.ProxyPassword:
-          proxyOptions.c("");
+          proxyOptions.SetPassword("");
           break;
         case Keywords.Enlist:
           enlist = true;
@@ -1264,10 +1264,10 @@ namespace Devart.Data.PostgreSql
           validateConnection = false;
           break;
         case Keywords.InitializationCommand:
-          aqx = "";
+          initializationCommand = "";
           break;
         case Keywords.RunOnceCommand:
-          aqy = "";
+          runOnceCommand = "";
           break;
         case Keywords.TransactionErrorBehavior:
           transactionErrorBehavior = TransactionErrorBehavior.None;
@@ -1279,23 +1279,23 @@ namespace Devart.Data.PostgreSql
           forceIPv4 = false;
           break;
         default:
-          throw new NotSupportedException(Devart.Common.Devart.Data.PostgreSql193205.d.a("KeywordNotSupported",
+          throw new NotSupportedException(ResourceStrings.GetString("KeywordNotSupported",
             PgSqlConnectionStringBuilder.validKeywords[(int)index]));
       }
     }
 
     public override bool ShouldSerialize(string keyword)
     {
-      Devart.Common.j.a(keyword, "keyword");
+      Utils.CheckArgumentNull(keyword, "keyword");
       object index;
-      return (Devart.Common.j.a(keywords, keyword, out index) && base.ShouldSerialize(
+      return (Utils.TryGetValue(keywords, keyword, out index) && base.ShouldSerialize(
         PgSqlConnectionStringBuilder.validKeywords[(int)index]));
     }
 
     public override bool TryGetValue(string keyword, out object value)
     {
       object index;
-      if (Devart.Common.j.a(keywords, keyword, out index))
+      if (Utils.TryGetValue(keywords, keyword, out index))
       {
         value = GetAt((Keywords)index);
         return true;
@@ -1309,7 +1309,7 @@ namespace Devart.Data.PostgreSql
       if (value is ProtocolVersion)
         return (ProtocolVersion) value;
 
-      switch (Devart.Common.j.d(Devart.Common.Devart.Data.PostgreSql193205.c.a(value)))
+      switch (Utils.ToLower(ValueConverter.ToInvariantString(value)))
       {
         case ("ver20"):
         case ("2"):
@@ -1321,7 +1321,7 @@ namespace Devart.Data.PostgreSql
         case (""):
           return ProtocolVersion.Undefined;
         default:
-          throw new ArgumentException(Devart.Common.Devart.Data.PostgreSql193205.d.a("InvalidProtocol"));
+          throw new ArgumentException(ResourceStrings.GetString("InvalidProtocol"));
       }
     }
 
@@ -1338,14 +1338,14 @@ namespace Devart.Data.PostgreSql
       {
         return "";
       }
-      throw new ArgumentException(Devart.Common.Devart.Data.PostgreSql193205.d.a("InvalidProtocolValue"));
+      throw new ArgumentException(ResourceStrings.GetString("InvalidProtocolValue"));
     }
 
     internal static TransactionErrorBehavior ConvertToTransactionErrorBehavior(object value)
     {
       if (value is TransactionErrorBehavior)
         return (TransactionErrorBehavior)value;
-      switch (Devart.Common.j.d(Devart.Common.Devart.Data.PostgreSql193205.c.a(value)))
+      switch (Utils.ToLower(ValueConverter.ToInvariantString(value)))
       {
         case ("none"):
         case ("0"):
@@ -1358,7 +1358,7 @@ namespace Devart.Data.PostgreSql
           return TransactionErrorBehavior.RollbackTransaction;
         default:
           throw new ArgumentException(String.Format("Can not determine transaction error behavior: {0}.",
-            Devart.Common.Devart.Data.PostgreSql193205.c.a(value)));
+            ValueConverter.ToInvariantString(value)));
       }
     }
 
@@ -1379,7 +1379,7 @@ namespace Devart.Data.PostgreSql
       if (value is SslMode)
         return (SslMode)value;
 
-      switch (Devart.Common.Devart.Data.PostgreSql193205.c.a(value).ToLowerInvariant())
+      switch (ValueConverter.ToInvariantString(value).ToLowerInvariant())
       {
         case "allow":
           return SslMode.Allow;
@@ -1390,7 +1390,7 @@ namespace Devart.Data.PostgreSql
         case "require":
           return SslMode.Require;
         default:
-          throw new ArgumentException(Devart.Common.Devart.Data.PostgreSql193205.d.a("InvalidSslMode"));
+          throw new ArgumentException(ResourceStrings.GetString("InvalidSslMode"));
       }
     }
 
@@ -1407,7 +1407,7 @@ namespace Devart.Data.PostgreSql
         case SslMode.Require:
           return "Require";
         default:
-          throw new ArgumentException(Devart.Common.Devart.Data.PostgreSql193205.d.a("InvalidSslModeValue"));
+          throw new ArgumentException(ResourceStrings.GetString("InvalidSslModeValue"));
       }
     }
 
@@ -1416,7 +1416,7 @@ namespace Devart.Data.PostgreSql
       if (value is SshAuthenticationType)
         return (SshAuthenticationType)value;
 
-      switch (Devart.Common.j.d(Devart.Common.Devart.Data.PostgreSql193205.c.a(value)))
+      switch (Utils.ToLower(ValueConverter.ToInvariantString(value)))
       {
         case "password":
           return SshAuthenticationType.Password;
@@ -1427,7 +1427,7 @@ namespace Devart.Data.PostgreSql
         case "keyboardinteractive":
           return SshAuthenticationType.KeyboardInteractive;
         default:
-          throw new ArgumentException(Devart.Common.Devart.Data.PostgreSql193205.d.a("InvalidSshAuthenticationType"));
+          throw new ArgumentException(ResourceStrings.GetString("InvalidSshAuthenticationType"));
       }
     }
 
@@ -1447,163 +1447,163 @@ namespace Devart.Data.PostgreSql
           switch (GetIndex(keyword))
           {
             case Keywords.Pooling:
-              Pooling = Devart.Common.Devart.Data.PostgreSql193205.c.aqw(value);
+              Pooling = ValueConverter.ToBoolean(value);
               return;
             case Keywords.MinPoolSize:
-              MinPoolSize = Devart.Common.Devart.Data.PostgreSql193205.c.b(value);
+              MinPoolSize = ValueConverter.ToInt32(value);
               return;
             case Keywords.MaxPoolSize:
-              MaxPoolSize = Devart.Common.Devart.Data.PostgreSql193205.c.b(value);
+              MaxPoolSize = ValueConverter.ToInt32(value);
               return;
             case Keywords.ConnectionLifetime:
-              ConnectionLifetime = Devart.Common.Devart.Data.PostgreSql193205.c.b(value);
+              ConnectionLifetime = ValueConverter.ToInt32(value);
               return;
             case Keywords.UserId:
-              UserId = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              UserId = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.Password:
-              Password = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              Password = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.Host:
-              Host = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              Host = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.Database:
-              Database = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              Database = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.Port:
-              Port = Devart.Common.Devart.Data.PostgreSql193205.c.b(value);
+              Port = ValueConverter.ToInt32(value);
               return;
             case Keywords.ConnectionTimeout:
-              ConnectionTimeout = Devart.Common.Devart.Data.PostgreSql193205.c.b(value);
+              ConnectionTimeout = ValueConverter.ToInt32(value);
               return;
             case Keywords.DefaultCommandTimeout:
-              DefaultCommandTimeout = Devart.Common.Devart.Data.PostgreSql193205.c.b(value);
+              DefaultCommandTimeout = ValueConverter.ToInt32(value);
               return;
             case Keywords.Charset:
-              Charset = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              Charset = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.Unicode:
-              Unicode = Devart.Common.Devart.Data.PostgreSql193205.c.aqw(value);
+              Unicode = ValueConverter.ToBoolean(value);
               return;
             case Keywords.Protocol:
               Protocol = ConvertToProtocol(value);
               return;
             case Keywords.Schema:
-              Schema = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              Schema = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.PersistSecurityInfo:
-              PersistSecurityInfo = Devart.Common.Devart.Data.PostgreSql193205.c.aqw(value);
+              PersistSecurityInfo = ValueConverter.ToBoolean(value);
               return;
             case Keywords.IntegratedSecurity:
-              IntegratedSecurity = Devart.Common.Devart.Data.PostgreSql193205.c.aqw(value);
+              IntegratedSecurity = ValueConverter.ToBoolean(value);
               return;
             case Keywords.SshHost:
-              SshHost = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              SshHost = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.SshPort:
-              SshPort = Devart.Common.Devart.Data.PostgreSql193205.c.b(value);
+              SshPort = ValueConverter.ToInt32(value);
               return;
             case Keywords.SshUser:
-              SshUser = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              SshUser = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.SshPassword:
-              SshPassword = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              SshPassword = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.SshCipherList:
-              SshCipherList = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              SshCipherList = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.SshPrivateKey:
-              SshPrivateKey = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              SshPrivateKey = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.SshPassphrase:
-              SshPassphrase = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              SshPassphrase = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.SshAuthenticationType:
               SshAuthenticationType = ConvertToSshAuthenticationType(value);
               return;
             case Keywords.SshHostKey:
-              SshHostKey = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              SshHostKey = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.SshStrictHostKeyChecking:
-              SshStrictHostKeyChecking = Devart.Common.Devart.Data.PostgreSql193205.c.aqw(value);
+              SshStrictHostKeyChecking = ValueConverter.ToBoolean(value);
               return;
             case Keywords.SslMode:
               SslMode = ConvertToSslMode(value);
               return;
             case Keywords.SslCipherList:
-              SslCipherList = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              SslCipherList = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.SslCACert:
-              SslCACert = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              SslCACert = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.SslCert:
-              SslCert = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              SslCert = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.SslKey:
-              SslKey = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              SslKey = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.SslTlsProtocol:
-              SslTlsProtocol = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              SslTlsProtocol = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.SslOld:
-              SslOld = Devart.Common.Devart.Data.PostgreSql193205.c.aqw(value);
+              SslOld = ValueConverter.ToBoolean(value);
               return;
             case Keywords.ProxyHost:
-              ProxyHost = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              ProxyHost = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.ProxyPort:
-              ProxyPort = Devart.Common.Devart.Data.PostgreSql193205.c.b(value);
+              ProxyPort = ValueConverter.ToInt32(value);
               return;
             case Keywords.ProxyUser:
-              ProxyUser = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              ProxyUser = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.ProxyPassword:
-              ProxyPassword = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              ProxyPassword = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.Enlist:
-              Enlist = Devart.Common.Devart.Data.PostgreSql193205.c.aqw(value);
+              Enlist = ValueConverter.ToBoolean(value);
               return;
             case Keywords.TransactionScopeLocal:
-              TransactionScopeLocal = Devart.Common.Devart.Data.PostgreSql193205.c.aqw(value);
+              TransactionScopeLocal = ValueConverter.ToBoolean(value);
               return;
             case Keywords.AllowDateTimeOffset:
-              AllowDateTimeOffset = Devart.Common.Devart.Data.PostgreSql193205.c.aqw(value);
+              AllowDateTimeOffset = ValueConverter.ToBoolean(value);
               return;
             case Keywords.KeepAlive:
-              KeepAlive = Devart.Common.Devart.Data.PostgreSql193205.c.b(value);
+              KeepAlive = ValueConverter.ToInt32(value);
               return;
             case Keywords.UnpreparedExecute:
-              UnpreparedExecute = Devart.Common.Devart.Data.PostgreSql193205.c.aqw(value);
+              UnpreparedExecute = ValueConverter.ToBoolean(value);
               return;
             case Keywords.IgnoreUnnamedParameters:
-              IgnoreUnnamedParameters = Devart.Common.Devart.Data.PostgreSql193205.c.aqw(value);
+              IgnoreUnnamedParameters = ValueConverter.ToBoolean(value);
               return;
             case Keywords.DefaultFetchAll:
-              DefaultFetchAll = Devart.Common.Devart.Data.PostgreSql193205.c.aqw(value);
+              DefaultFetchAll = ValueConverter.ToBoolean(value);
               return;
             case Keywords.ApplicationName:
-              ApplicationName = Devart.Common.Devart.Data.PostgreSql193205.c.a(value);
+              ApplicationName = ValueConverter.ToInvariantString(value);
               return;
             case Keywords.ValidateConnection:
-              ValidateConnection = Devart.Common.Devart.Data.PostgreSql193205.c.aqw(value);
+              ValidateConnection = ValueConverter.ToBoolean(value);
               return;
             case Keywords.InitializationCommand:
-              b(Devart.Common.Devart.Data.PostgreSql193205.c.a(value));
+              SetInitializationCommand(ValueConverter.ToInvariantString(value));
               return;
             case Keywords.RunOnceCommand:
-              c(Devart.Common.Devart.Data.PostgreSql193205.c.a(value));
+              SetRunOnceCommand(ValueConverter.ToInvariantString(value));
               return;
             case Keywords.TransactionErrorBehavior:
               TransactionErrorBehavior = ConvertToTransactionErrorBehavior(value);
               return;
             case Keywords.JoinStatementNotices:
-              JoinStatementNotices = Devart.Common.Devart.Data.PostgreSql193205.c.aqw(value);
+              JoinStatementNotices = ValueConverter.ToBoolean(value);
               return;
             case Keywords.ForceIPv4:
-              ForceIPv4 = Devart.Common.Devart.Data.PostgreSql193205.c.aqw(value);
+              ForceIPv4 = ValueConverter.ToBoolean(value);
               return;                     
             default:
-              throw new NotSupportedException(Devart.Common.Devart.Data.PostgreSql193205.d.a("KeywordNotSupported", keyword));
+              throw new NotSupportedException(ResourceStrings.GetString("KeywordNotSupported", keyword));
           }
         }
         Remove(keyword);

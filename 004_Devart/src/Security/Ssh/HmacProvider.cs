@@ -18,12 +18,12 @@ namespace Devart.Security.Ssh
 			return name == "hmac-sha1" ? 20 : 32;
 		}
 
-		public byte[] a(byte[] data)
+		public byte[] ComputeMac(byte[] data)
 		{
 			return hmac.ComputeHash(data);
 		}
 
-		public int b()
+		public int GetMacLength()
 		{
 			return hmac.HashSize / 8;
 		}

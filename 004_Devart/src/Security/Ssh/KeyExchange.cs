@@ -3,7 +3,6 @@ using System.Security.Cryptography;
 using System.Text;
 using Devart.Common;
 using Devart.Cryptography;
-using Devart.Cryptography.Devart.Data.PostgreSql193205;
 using Devart.Cryptography.Ed;
 using Devart.Cryptography.PKI;
 
@@ -13,7 +12,7 @@ namespace Devart.Security.Ssh
 	// first exchange runs on the caller's thread; a re-key is driven by the packets handed to f.
 	internal class KeyExchange
 	{
-		private static readonly BigNumber Prime = new BigNumber(EdByteComparer.a("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AACAA68FFFFFFFFFFFFFFFF"));
+		private static readonly BigNumber Prime = new BigNumber(EdByteComparer.FromHex("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AACAA68FFFFFFFFFFFFFFFF"));
 
 		private static readonly string[] Lists = { "diffie-hellman-group14-sha256", "ssh-rsa,ssh-dss", "aes128-ctr,aes256-ctr", "aes128-ctr,aes256-ctr", "hmac-sha2-256,hmac-sha1", "hmac-sha2-256,hmac-sha1", "none", "none", "", "" };
 
@@ -53,7 +52,7 @@ namespace Devart.Security.Ssh
 				return false;
 			}
 			Expect(PacketTypeSsh2.NEWKEYS);
-			((PacketTransport)authenticator.Transport).MacLength = incomingMac.b();
+			((PacketTransport)authenticator.Transport).MacLength = incomingMac.GetMacLength();
 			authenticator.ActivateEncryption(sessionId, encryptor, decryptor, outgoingMac, incomingMac);
 			return true;
 		}
@@ -98,7 +97,7 @@ namespace Devart.Security.Ssh
 			}
 			else if (type == PacketTypeSsh2.NEWKEYS)
 			{
-				((PacketTransport)authenticator.Transport).MacLength = incomingMac.b();
+				((PacketTransport)authenticator.Transport).MacLength = incomingMac.GetMacLength();
 				authenticator.SetInboundCipher(decryptor, incomingMac);
 			}
 			else
@@ -132,7 +131,7 @@ namespace Devart.Security.Ssh
 			chosen = new string[6];
 			for (int i = 0; i < chosen.Length; i++)
 			{
-				string[] offered = BinaryHelper.a(reader.m()).Split(',');
+				string[] offered = BinaryHelper.GetString(reader.m()).Split(',');
 				chosen[i] = Array.Find(Lists[i].Split(','), name => SshBinary.ContainsString(offered, name));
 				if (chosen[i] == null)
 				{
@@ -142,7 +141,7 @@ namespace Devart.Security.Ssh
 			byte[] random = new byte[64];
 			RandomNumberGenerator.Create().GetBytes(random);
 			x = new BigNumber(random);
-			e = new BigNumber(2L).p(x, Prime);
+			e = new BigNumber(2L).ModPow(x, Prime);
 			PacketBuffer init = new PacketBuffer();
 			init.a(PacketTypeSsh2.KEXDH_INIT);
 			init.a(Mpint(e));
@@ -159,7 +158,7 @@ namespace Devart.Security.Ssh
 			byte[] hostKey = reader.m();
 			BigNumber f = new BigNumber(reader.m());
 			byte[] signature = reader.m();
-			byte[] secret = Mpint(f.p(x, Prime));
+			byte[] secret = Mpint(f.ModPow(x, Prime));
 			PacketBuffer exchange = new PacketBuffer();
 			exchange.a(((SshAuthCredentials)authenticator.Credentials).h);
 			exchange.a(authenticator.Credentials.g);
@@ -205,8 +204,8 @@ namespace Devart.Security.Ssh
 		{
 			PacketReader key = new PacketReader(hostKey);
 			PacketReader signature = new PacketReader(signatureBlob);
-			string name = BinaryHelper.a(key.m());
-			if (name != chosen[1] || BinaryHelper.a(signature.m()) != name)
+			string name = BinaryHelper.GetString(key.m());
+			if (name != chosen[1] || BinaryHelper.GetString(signature.m()) != name)
 			{
 				return false;
 			}
@@ -226,7 +225,7 @@ namespace Devart.Security.Ssh
 					new DsaPublicKey(p, g, q, new BigNumber(key.m())).Verify(signature.m(), digest);
 				}
 			}
-			catch (k)
+			catch (SignatureVerificationException)
 			{
 				return false;
 			}
@@ -264,8 +263,8 @@ namespace Devart.Security.Ssh
 		// An SSH mpint with its length: the unsigned bytes, a zero in front when the top bit is set.
 		private static byte[] Mpint(BigNumber number)
 		{
-			g writer = new g();
-			writer.ac(number);
+			KeyBlobWriter writer = new KeyBlobWriter();
+			writer.WriteMpint(number);
 			return writer.ToArray();
 		}
 	}

@@ -4,7 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
-using Devart.Cryptography.Devart.Data.PostgreSql193205;
+using Devart.Cryptography;
 using Devart.Cryptography.Ed;
 using Devart.Cryptography.PKI;
 using Microsoft.Win32;
@@ -74,7 +74,7 @@ namespace Devart.Security.Ssh
 					{
 						throw new SshException("key cipher " + info[0] + " is not supported");
 					}
-					iv = EdByteComparer.a(info[1]);
+					iv = EdByteComparer.FromHex(info[1]);
 				}
 				else if (!line.StartsWith("-----") && line.IndexOf(':') < 0)
 				{
@@ -103,8 +103,8 @@ namespace Devart.Security.Ssh
 
 		public byte[] d()
 		{
-			g writer = new g();
-			writer.a(Encoding.ASCII.GetBytes(SshBlobEncoder.a(b())));
+			KeyBlobWriter writer = new KeyBlobWriter();
+			writer.WriteString(Encoding.ASCII.GetBytes(SshBlobEncoder.a(b())));
 			key.GetParameters().WriteTo(writer);
 			return writer.ToArray();
 		}

@@ -29,7 +29,7 @@ namespace Devart.Security.Ssh
 			byte[] buffer = new byte[8 + length];
 			SshBinary.WriteInt32(buffer, 0, sequenceNumber);
 			WriteTo(buffer, 4, includeMac: false);
-			mac = macProvider.a(buffer);
+			mac = macProvider.ComputeMac(buffer);
 		}
 
 		public void WriteEncrypted(ISshStream stream, ICryptoTransform encryptor)
@@ -131,8 +131,8 @@ namespace Devart.Security.Ssh
 			packet.payload = payload;
 			if (macProvider != null)
 			{
-				packet.mac = macProvider.a(plain);
-				if (BinaryHelper.a(packet.mac, 0, data, offset, macProvider.b()) != 0)
+				packet.mac = macProvider.ComputeMac(plain);
+				if (BinaryHelper.Compare(packet.mac, 0, data, offset, macProvider.GetMacLength()) != 0)
 				{
 					throw new SshException("MAC Error");
 				}

@@ -82,7 +82,7 @@ namespace Devart.Security.Ssh
 			{
 				throw new SshException("service establishment failed " + type);
 			}
-			string acceptedName = BinaryHelper.a(reader.m());
+			string acceptedName = BinaryHelper.GetString(reader.m());
 			// The accept must name the same service, or the two sides are out of step.
 			if (serviceName != acceptedName)
 			{
@@ -127,7 +127,7 @@ namespace Devart.Security.Ssh
 						signer = SshKeySigner.b(Encoding.ASCII.GetBytes(bwk.i()), bwk.h());
 						break;
 					case StorageType.Memory:
-						signer = SshKeySigner.b(SecureStringHelper.a(bwk.i()), bwk.h());
+						signer = SshKeySigner.b(SecureStringHelper.GetBytes(bwk.i()), bwk.h());
 						break;
 					default:
 						signer = SshKeySigner.c(bwk.i(), bwk.h());
@@ -177,7 +177,7 @@ namespace Devart.Security.Ssh
 				{
 					// Skips the list of methods that can continue; only the failure itself is
 					// returned.
-					BinaryHelper.a(reader.m());
+					BinaryHelper.GetString(reader.m());
 					return AuthResult.b;
 				}
 			}
@@ -190,15 +190,15 @@ namespace Devart.Security.Ssh
 			}
 			if (type == PacketTypeSsh2.USERAUTH_INFO_REQUEST)
 			{
-				string name = BinaryHelper.a(reader.m());
-				string instruction = BinaryHelper.a(reader.m());
-				BinaryHelper.a(reader.m());
+				string name = BinaryHelper.GetString(reader.m());
+				string instruction = BinaryHelper.GetString(reader.m());
+				BinaryHelper.GetString(reader.m());
 				int promptCount = reader.cjg();
 				string[] prompts = new string[promptCount];
 				string[] responses = new string[promptCount];
 				for (int index = 0; index < promptCount; index++)
 				{
-					prompts[index] = BinaryHelper.a(reader.m());
+					prompts[index] = BinaryHelper.GetString(reader.m());
 					// The echo flag is read only to keep the reader aligned.
 					reader.k();
 					responses[index] = string.Empty;
@@ -301,13 +301,13 @@ namespace Devart.Security.Ssh
 		{
 			// Channel type, then the peer's channel number, its initial window (skipped) and its
 			// maximum packet size.
-			BinaryHelper.a(reader.m());
+			BinaryHelper.GetString(reader.m());
 			int senderChannel = reader.cjg();
 			reader.cjg();
 			int maxPacketSize = reader.cjg();
-			string connectedHost = BinaryHelper.a(reader.m());
+			string connectedHost = BinaryHelper.GetString(reader.m());
 			int connectedPort = reader.cjg();
-			string originHost = BinaryHelper.a(reader.m());
+			string originHost = BinaryHelper.GetString(reader.m());
 			int originPort = reader.cjg();
 			ChannelOpenResult result = acceptor.a(connectedHost, connectedPort, originHost, originPort);
 			PacketBuffer reply = new PacketBuffer();

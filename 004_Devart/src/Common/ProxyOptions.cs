@@ -1,6 +1,6 @@
 namespace Devart.Common
 {
-	internal class bv
+	internal class ProxyOptions
 	{
 		private string host;
 
@@ -10,7 +10,7 @@ namespace Devart.Common
 
 		private string password;
 
-		public bv(string host, int port, string user, string password)
+		public ProxyOptions(string host, int port, string user, string password)
 		{
 			this.host = host;
 			this.port = port;
@@ -18,42 +18,42 @@ namespace Devart.Common
 			this.password = password;
 		}
 
-		public string b()
+		public string GetHost()
 		{
 			return host;
 		}
 
-		public void a(string value)
+		public void SetHost(string value)
 		{
 			host = value;
 		}
 
-		public int c()
+		public int GetPort()
 		{
 			return port;
 		}
 
-		public void a(int value)
+		public void SetPort(int value)
 		{
 			port = value;
 		}
 
-		public string d()
+		public string GetUser()
 		{
 			return user;
 		}
 
-		public void b(string value)
+		public void SetUser(string value)
 		{
 			user = value;
 		}
 
-		public string e()
+		public string GetPassword()
 		{
 			return password;
 		}
 
-		public void c(string value)
+		public void SetPassword(string value)
 		{
 			password = value;
 		}

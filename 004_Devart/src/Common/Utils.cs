@@ -3,9 +3,9 @@ using System.Collections;
 
 namespace Devart.Common
 {
-	internal static class j
+	internal static class Utils
 	{
-		public static void a(object value, string name)
+		public static void CheckArgumentNull(object value, string name)
 		{
 			if (value == null)
 			{
@@ -13,18 +13,18 @@ namespace Devart.Common
 			}
 		}
 
-		public static bool c(string x, string y, bool ignoreCase)
+		public static bool StringEquals(string x, string y, bool ignoreCase)
 		{
 			return string.Equals(x, y, ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
 		}
 
-		public static bool a(Hashtable table, string key, out object value)
+		public static bool TryGetValue(Hashtable table, string key, out object value)
 		{
 			value = table[key];
 			return value != null;
 		}
 
-		public static string d(string value)
+		public static string ToLower(string value)
 		{
 			return value.ToLowerInvariant();
 		}

@@ -1,9 +1,9 @@
 using System;
 using System.ComponentModel;
 
-namespace Devart.Common.Devart.Data.PostgreSql193205
+namespace Devart.Common
 {
-	internal class b : PropertyDescriptor
+	internal class ConnectionStringPropertyDescriptor : PropertyDescriptor
 	{
 		private readonly Type componentType;
 
@@ -13,7 +13,7 @@ namespace Devart.Common.Devart.Data.PostgreSql193205
 
 		private bool refreshOnChange;
 
-		public b(string name, Type componentType, Type propertyType, bool isReadOnly, Attribute[] attributes)
+		public ConnectionStringPropertyDescriptor(string name, Type componentType, Type propertyType, bool isReadOnly, Attribute[] attributes)
 			: base(name, attributes)
 		{
 			this.componentType = componentType;
@@ -21,7 +21,7 @@ namespace Devart.Common.Devart.Data.PostgreSql193205
 			this.isReadOnly = isReadOnly;
 		}
 
-		public void a(bool refreshOnChange)
+		public void SetRefreshOnChange(bool refreshOnChange)
 		{
 			this.refreshOnChange = refreshOnChange;
 		}
@@ -34,33 +34,33 @@ namespace Devart.Common.Devart.Data.PostgreSql193205
 
 		public override bool CanResetValue(object component)
 		{
-			return ((x)component).ShouldSerialize(DisplayName);
+			return ((ConnectionStringBuilderBase)component).ShouldSerialize(DisplayName);
 		}
 
 		public override object GetValue(object component)
 		{
 			object value;
-			return ((x)component).TryGetValue(DisplayName, out value) ? value : null;
+			return ((ConnectionStringBuilderBase)component).TryGetValue(DisplayName, out value) ? value : null;
 		}
 
 		public override void ResetValue(object component)
 		{
-			((x)component).Remove(DisplayName);
-			Refresh((x)component);
+			((ConnectionStringBuilderBase)component).Remove(DisplayName);
+			Refresh((ConnectionStringBuilderBase)component);
 		}
 
 		public override void SetValue(object component, object value)
 		{
-			((x)component)[DisplayName] = value;
-			Refresh((x)component);
+			((ConnectionStringBuilderBase)component)[DisplayName] = value;
+			Refresh((ConnectionStringBuilderBase)component);
 		}
 
 		public override bool ShouldSerializeValue(object component)
 		{
-			return ((x)component).ShouldSerialize(DisplayName);
+			return ((ConnectionStringBuilderBase)component).ShouldSerialize(DisplayName);
 		}
 
-		private void Refresh(x builder)
+		private void Refresh(ConnectionStringBuilderBase builder)
 		{
 			if (refreshOnChange)
 			{

@@ -1,7 +1,7 @@
 using System;
 using System.Numerics;
 
-namespace Devart.Cryptography.Devart.Data.PostgreSql193205
+namespace Devart.Cryptography
 {
 	internal class BigNumber
 	{
@@ -33,12 +33,12 @@ namespace Devart.Cryptography.Devart.Data.PostgreSql193205
 			this.value = value;
 		}
 
-		public BigNumber p(BigNumber exponent, BigNumber modulus)
+		public BigNumber ModPow(BigNumber exponent, BigNumber modulus)
 		{
 			return new BigNumber(BigInteger.ModPow(value, exponent.value, modulus.value));
 		}
 
-		public byte[] k()
+		public byte[] ToByteArray()
 		{
 			byte[] little = BigInteger.Abs(value).ToByteArray();
 			int length = little.Length;
@@ -54,9 +54,9 @@ namespace Devart.Cryptography.Devart.Data.PostgreSql193205
 			return result;
 		}
 
-		public int f()
+		public int GetBitLength()
 		{
-			byte[] bytes = k();
+			byte[] bytes = ToByteArray();
 			if (bytes.Length == 0)
 			{
 				return 0;
@@ -69,7 +69,7 @@ namespace Devart.Cryptography.Devart.Data.PostgreSql193205
 			return bits;
 		}
 
-		public bool f(int certainty)
+		public bool IsProbablePrime(int certainty)
 		{
 			if (value < 2)
 			{
@@ -119,12 +119,12 @@ namespace Devart.Cryptography.Devart.Data.PostgreSql193205
 			return true;
 		}
 
-		public BigNumber h(BigNumber other)
+		public BigNumber Gcd(BigNumber other)
 		{
 			return new BigNumber(BigInteger.GreatestCommonDivisor(value, other.value));
 		}
 
-		public BigNumber i(BigNumber modulus)
+		public BigNumber ModInverse(BigNumber modulus)
 		{
 			BigInteger m = modulus.value;
 			BigInteger r0 = m, r1 = ((value % m) + m) % m, t0 = 0, t1 = 1;
@@ -145,12 +145,12 @@ namespace Devart.Cryptography.Devart.Data.PostgreSql193205
 			return new BigNumber(t0.Sign < 0 ? t0 + m : t0);
 		}
 
-		public long j()
+		public long ToInt64()
 		{
 			return (long)value;
 		}
 
-		public void cej(int bits, Random random)
+		public void SetRandomBits(int bits, Random random)
 		{
 			byte[] bytes = new byte[(bits + 7) / 8];
 			random.NextBytes(bytes);
@@ -161,76 +161,76 @@ namespace Devart.Cryptography.Devart.Data.PostgreSql193205
 			value = new BigNumber(bytes).value;
 		}
 
-		public void b(uint bit)
+		public void SetBit(uint bit)
 		{
 			value |= BigInteger.One << (int)bit;
 		}
 
-		public bool cej()
+		public bool IsNegative()
 		{
 			return value.Sign < 0;
 		}
 
-		public static bool k(BigNumber x, BigNumber y)
+		public static bool NotEqual(BigNumber x, BigNumber y)
 		{
 			return x.value != y.value;
 		}
 
-		public static bool l(BigNumber x, BigNumber y)
+		public static bool AreEqual(BigNumber x, BigNumber y)
 		{
 			return x.value == y.value;
 		}
 
-		public static bool i(BigNumber x, BigNumber y)
+		public static bool LessThan(BigNumber x, BigNumber y)
 		{
 			return x.value < y.value;
 		}
 
-		public static bool j(BigNumber x, BigNumber y)
+		public static bool GreaterOrEqual(BigNumber x, BigNumber y)
 		{
 			return x.value >= y.value;
 		}
 
-		public static BigNumber e(BigNumber x, BigNumber y)
+		public static BigNumber Remainder(BigNumber x, BigNumber y)
 		{
 			return new BigNumber(BigInteger.Remainder(x.value, y.value));
 		}
 
-		public static BigNumber m(BigNumber x, BigNumber y)
+		public static BigNumber Multiply(BigNumber x, BigNumber y)
 		{
 			return new BigNumber(x.value * y.value);
 		}
 
-		public static BigNumber n(BigNumber x, BigNumber y)
+		public static BigNumber Subtract(BigNumber x, BigNumber y)
 		{
 			return new BigNumber(x.value - y.value);
 		}
 
-		public static BigNumber o(BigNumber x, BigNumber y)
+		public static BigNumber Add(BigNumber x, BigNumber y)
 		{
 			return new BigNumber(x.value + y.value);
 		}
 
-		public static BigNumber f(BigNumber x, BigNumber y)
+		public static BigNumber Divide(BigNumber x, BigNumber y)
 		{
 			return new BigNumber(BigInteger.Divide(x.value, y.value));
 		}
 
-		public static BigNumber b(BigNumber x, int shift)
+		public static BigNumber ShiftLeft(BigNumber x, int shift)
 		{
 			return new BigNumber(x.value << shift);
 		}
 
-		public static BigNumber cej(int bits, int certainty, Random random)
+		public static BigNumber GenerateProbablePrime(int bits, int certainty, Random random)
 		{
 			while (true)
 			{
 				BigNumber candidate = new BigNumber();
-				candidate.cej(bits, random);
+				candidate.SetRandomBits(bits, random);
 				candidate.value |= (BigInteger.One << (bits - 1)) | (BigInteger.One << (bits - 2)) | BigInteger.One;
 				for (int step = 0; step < 10 * bits; step++)
 				{
-					if (candidate.f(certainty))
+					if (candidate.IsProbablePrime(certainty))
 					{
 						return candidate;
 					}
@@ -239,7 +239,7 @@ namespace Devart.Cryptography.Devart.Data.PostgreSql193205
 			}
 		}
 
-		public static BigNumber cej(int value)
+		public static BigNumber FromInt32(int value)
 		{
 			return new BigNumber((long)value);
 		}

@@ -1,16 +1,16 @@
 using System;
 using System.Globalization;
 
-namespace Devart.Common.Devart.Data.PostgreSql193205
+namespace Devart.Common
 {
-	internal static class c
+	internal static class ValueConverter
 	{
-		public static string a(object value)
+		public static string ToInvariantString(object value)
 		{
 			return Convert.ToString(value, CultureInfo.InvariantCulture);
 		}
 
-		public static int b(object value)
+		public static int ToInt32(object value)
 		{
 			try
 			{
@@ -18,17 +18,17 @@ namespace Devart.Common.Devart.Data.PostgreSql193205
 			}
 			catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is InvalidCastException)
 			{
-				throw new ArgumentException(d.a("InvalidIntegerValue", value), ex);
+				throw new ArgumentException(ResourceStrings.GetString("InvalidIntegerValue", value), ex);
 			}
 		}
 
-		public static bool aqw(object value)
+		public static bool ToBoolean(object value)
 		{
 			if (value is bool)
 			{
 				return (bool)value;
 			}
-			switch (a(value).Trim().ToLowerInvariant())
+			switch (ToInvariantString(value).Trim().ToLowerInvariant())
 			{
 				case "true":
 				case "yes":
@@ -37,7 +37,7 @@ namespace Devart.Common.Devart.Data.PostgreSql193205
 				case "no":
 					return false;
 				default:
-					throw new ArgumentException(d.a("InvalidBooleanValue", value));
+					throw new ArgumentException(ResourceStrings.GetString("InvalidBooleanValue", value));
 			}
 		}
 	}

@@ -1,24 +1,24 @@
 using System.IO;
 
-namespace Devart.Cryptography.Devart.Data.PostgreSql193205
+namespace Devart.Cryptography
 {
-	internal class g
+	internal class KeyBlobWriter
 	{
 		private readonly MemoryStream stream = new MemoryStream();
 
-		public void ac(BigNumber number)
+		public void WriteMpint(BigNumber number)
 		{
-			byte[] bytes = number.k();
+			byte[] bytes = number.ToByteArray();
 			if (bytes.Length > 0 && (bytes[0] & 0x80) != 0)
 			{
 				byte[] signed = new byte[bytes.Length + 1];
 				System.Buffer.BlockCopy(bytes, 0, signed, 1, bytes.Length);
 				bytes = signed;
 			}
-			a(bytes);
+			WriteString(bytes);
 		}
 
-		public void a(byte[] data)
+		public void WriteString(byte[] data)
 		{
 			stream.WriteByte((byte)(data.Length >> 24));
 			stream.WriteByte((byte)(data.Length >> 16));

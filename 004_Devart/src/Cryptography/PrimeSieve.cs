@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 
-namespace Devart.Cryptography.Devart.Data.PostgreSql193205
+namespace Devart.Cryptography
 {
-	internal class l
+	internal class PrimeSieve
 	{
 		private readonly int[] primes;
 
-		public l(int limit)
+		public PrimeSieve(int limit)
 		{
 			bool[] composite = new bool[limit];
 			List<int> found = new List<int>();
@@ -24,7 +24,7 @@ namespace Devart.Cryptography.Devart.Data.PostgreSql193205
 			primes = found.ToArray();
 		}
 
-		public int a(int prime)
+		public int NextPrime(int prime)
 		{
 			int index = System.Array.BinarySearch(primes, prime + 1);
 			if (index < 0)
@@ -34,7 +34,7 @@ namespace Devart.Cryptography.Devart.Data.PostgreSql193205
 			return index < primes.Length ? primes[index] : 0;
 		}
 
-		public uint a()
+		public uint GetListLength()
 		{
 			return (uint)primes.Length + 1u;
 		}
