@@ -53,7 +53,7 @@ namespace Devart.Cryptography.Ed
 
 		public override bool Equals(object obj)
 		{
-			if ((object)this == obj)
+			if (this == obj)
 			{
 				return true;
 			}
@@ -62,7 +62,7 @@ namespace Devart.Cryptography.Ed
 			{
 				return false;
 			}
-			return hashAlgorithmName.Equals(other.GetHashAlgorithmName()) && curve.Equals((object)other.GetCurve()) && basePoint.Equals((object)other.GetBasePoint());
+			return hashAlgorithmName.Equals(other.GetHashAlgorithmName()) && curve.Equals(other.GetCurve()) && basePoint.Equals(other.GetBasePoint());
 		}
 	}
 }

@@ -68,8 +68,8 @@ namespace Devart.Cryptography.PKI
 			// 20-byte s. An odd trailing byte is ignored.
 			byte[] rBytes = new byte[signature.Length / 2];
 			byte[] sBytes = new byte[signature.Length / 2];
-			global::System.Array.Copy((global::System.Array)signature, 0, (global::System.Array)rBytes, 0, rBytes.Length);
-			global::System.Array.Copy((global::System.Array)signature, rBytes.Length, (global::System.Array)sBytes, 0, sBytes.Length);
+			Array.Copy(signature, 0, rBytes, 0, rBytes.Length);
+			Array.Copy(signature, rBytes.Length, sBytes, 0, sBytes.Length);
 			BigNumber r = new BigNumber(rBytes);
 			BigNumber s = new BigNumber(sBytes);
 			// w = s^-1 mod q, u1 = H*w mod q and u2 = r*w mod q. Then v = (g^u1 * y^u2 mod p) mod

@@ -1,4 +1,5 @@
 using System;
+using System.Security.Cryptography;
 using Devart.Cryptography.Ed;
 
 namespace Devart.Cryptography.PKI
@@ -18,7 +19,7 @@ namespace Devart.Cryptography.PKI
 			// A raw key is exactly 32 bytes, the encoded point A.
 			if (key.Length != 32)
 			{
-				throw new global::System.Exception("Invalid public key.");
+				throw new Exception("Invalid public key.");
 			}
 			this.keyBytes = key;
 		}
@@ -54,29 +55,28 @@ namespace Devart.Cryptography.PKI
 			{
 				publicPoint = this.curve.GetCurve().DecodePoint(this.keyBytes, true);
 			}
-			catch (global::System.Exception ex)
+			catch (Exception ex)
 			{
 				throw new SignatureVerificationException("Failed to verify: " + ex.Message);
 			}
 			byte[] rPart = new byte[32];
 			byte[] sPart = new byte[32];
-			global::System.Buffer.BlockCopy((global::System.Array)signature, 0, (global::System.Array)rPart, 0, 32);
-			global::System.Buffer.BlockCopy((global::System.Array)signature, 32, (global::System.Array)sPart, 0, 32);
+			Buffer.BlockCopy(signature, 0, rPart, 0, 32);
+			Buffer.BlockCopy(signature, 32, sPart, 0, 32);
 			// The hash input is R || A || M: a 64-byte prefix followed by the message.
 			byte[] hashInput = new byte[message.Length + signature.Length];
-			global::System.Buffer.BlockCopy((global::System.Array)signature, 0, (global::System.Array)hashInput, 0, 32);
-			global::System.Buffer.BlockCopy((global::System.Array)this.keyBytes, 0, (global::System.Array)hashInput, 32, 32);
-			global::System.Buffer.BlockCopy((global::System.Array)message, 0, (global::System.Array)hashInput, 64, message.Length);
+			Buffer.BlockCopy(signature, 0, hashInput, 0, 32);
+			Buffer.BlockCopy(this.keyBytes, 0, hashInput, 32, 32);
+			Buffer.BlockCopy(message, 0, hashInput, 64, message.Length);
 			byte[] hash = null;
-			using (global::System.Security.Cryptography.SHA512 sha = global::System.Security.Cryptography.SHA512.Create())
+			using (SHA512 sha = SHA512.Create())
 			{
 				hash = sha.ComputeHash(hashInput);
 			}
 			hash = this.curve.GetScalarOps().Reduce(hash);
 			byte[] computed = this.curve.GetBasePoint().MultiplyAndSubtract(publicPoint, hash, sPart).Encode();
-			int comparison = EdByteComparer.AreEqual(rPart, computed);
 			// The encoded result must equal R; the comparer returns 1 on equality.
-			if (comparison != 1)
+			if (EdByteComparer.AreEqual(rPart, computed) != 1)
 			{
 				throw new SignatureVerificationException("Failed to verify");
 			}

@@ -101,7 +101,7 @@ namespace Devart.Cryptography.PKI
 			return BigNumber.Remainder(d, primeMinusOne);
 		}
 
-		public System.Security.Cryptography.RSAParameters ExportParameters()
+		public RSAParameters ExportParameters()
 		{
 			RSAParameters result = default(RSAParameters);
 			result.D = privateExponent.ToByteArray();

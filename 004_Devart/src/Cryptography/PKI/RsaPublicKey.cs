@@ -61,8 +61,8 @@ namespace Devart.Cryptography.PKI
 				throw new SignatureVerificationException("result is too short");
 			}
 			byte[] expected = new byte[decoded.Length];
-			global::System.Buffer.BlockCopy((global::System.Array)DigestInfoPrefix.Sha1, 0, (global::System.Array)expected, 0, DigestInfoPrefix.Sha1.Length);
-			global::System.Buffer.BlockCopy((global::System.Array)digest, 0, (global::System.Array)expected, DigestInfoPrefix.Sha1.Length, digest.Length);
+			Buffer.BlockCopy(DigestInfoPrefix.Sha1, 0, expected, 0, DigestInfoPrefix.Sha1.Length);
+			Buffer.BlockCopy(digest, 0, expected, DigestInfoPrefix.Sha1.Length, digest.Length);
 			if (BinaryHelper.Compare(expected, decoded) != 0)
 			{
 				throw new SignatureVerificationException("failed to verify");
