@@ -48,12 +48,12 @@ namespace SshExample
 				}
 			}
 			while (server.Length > 0 && !server.StartsWith("SSH-"));
-			SshHostContext host = new SshHostContext(builder.SshUser, builder.SshPassword, AuthMethod.b, null, StorageType.File, server.Trim(), version);
+			SshHostContext host = new SshHostContext(builder.SshUser, builder.SshPassword, AuthMethod.Password, null, StorageType.File, server.Trim(), version);
 			ssh = new SshUserAuthenticator(host, this, builder.SshUser, builder.SshPassword);
 			new Thread(Read) { IsBackground = true }.Start();
 			AuthResult result = ssh.Authenticate(this);
-			Console.WriteLine("SSH login to {0}:{1} as {2}: {3}", builder.SshHost, builder.SshPort, builder.SshUser, result == AuthResult.a ? "success" : "failure");
-			if (result != AuthResult.a)
+			Console.WriteLine("SSH login to {0}:{1} as {2}: {3}", builder.SshHost, builder.SshPort, builder.SshUser, result == AuthResult.Success ? "success" : "failure");
+			if (result != AuthResult.Success)
 			{
 				return 1;
 			}
@@ -82,17 +82,17 @@ namespace SshExample
 			ssh.Transport.Closed();
 		}
 
-		public void c(byte[] buffer, int offset, int count)
+		public void Write(byte[] buffer, int offset, int count)
 		{
 			stream.Write(buffer, offset, count);
 		}
 
-		public void h()
+		public void Flush()
 		{
 			stream.Flush();
 		}
 
-		public void i()
+		public void Close()
 		{
 			tcp.Close();
 		}
@@ -113,37 +113,37 @@ namespace SshExample
 			replied.Set();
 		}
 
-		public void a(string name, string instruction, string[] prompts, string[] responses)
+		public void OnPrompts(string name, string instruction, string[] prompts, string[] responses)
 		{
 		}
 
-		public void a(byte[] data)
+		public void OnIgnore(byte[] data)
 		{
 		}
 
-		public void a(bool alwaysDisplay, byte[] message)
+		public void OnDebug(bool alwaysDisplay, byte[] message)
 		{
 		}
 
-		public void a(Exception exception, string message)
+		public void OnError(Exception exception, string message)
 		{
 			Console.Error.WriteLine("SSH error: " + message);
 		}
 
-		public void a()
+		public void OnDisconnected()
 		{
 		}
 
-		public void a(byte type, byte[] data)
+		public void OnUnhandledPacket(byte type, byte[] data)
 		{
 		}
 
-		public ChannelOpenResult a(string connectedHost, int connectedPort, string originHost, int originPort)
+		public ChannelOpenResult OnForwardedChannelRequest(string connectedHost, int connectedPort, string originHost, int originPort)
 		{
-			return new ChannelOpenResult { c = 1, d = "not accepted" };
+			return new ChannelOpenResult { ReasonCode = 1, Description = "not accepted" };
 		}
 
-		public void a(ISshDataWriter writer, ISshChannel channel)
+		public void OnChannelAccepted(ISshDataWriter writer, ISshChannel channel)
 		{
 		}
 	}

@@ -2,8 +2,8 @@ namespace Devart.Security.Ssh
 {
 	internal enum AuthMethod
 	{
-		a,
-		b,
-		c
+		PublicKey,
+		Password,
+		KeyboardInteractive
 	}
 }

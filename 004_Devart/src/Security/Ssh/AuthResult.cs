@@ -2,8 +2,8 @@ namespace Devart.Security.Ssh
 {
 	internal enum AuthResult
 	{
-		a,
-		b,
-		c
+		Success,
+		Failure,
+		PromptsAnswered
 	}
 }

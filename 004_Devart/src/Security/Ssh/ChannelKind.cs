@@ -2,7 +2,7 @@ namespace Devart.Security.Ssh
 {
 	internal enum ChannelKind
 	{
-		c,
-		d
+		DirectTcpip,
+		ForwardedTcpip
 	}
 }

@@ -3,12 +3,12 @@ namespace Devart.Security.Ssh
 	// The acceptor's answer to an offered channel: accept with a writer, or a reason code and text.
 	internal class ChannelOpenResult
 	{
-		public bool a;
+		public bool Accepted;
 
-		public ISshDataWriter b;
+		public ISshDataWriter Writer;
 
-		public int c;
+		public int ReasonCode;
 
-		public string d;
+		public string Description;
 	}
 }

@@ -7,45 +7,45 @@ namespace Devart.Security.Ssh
 	// State of one connection shared by the authenticator, its key exchanges and its channels.
 	internal abstract class ErrorReporter
 	{
-		internal class it
+		internal class ChannelEntry
 		{
 			private readonly ISshChannel channel;
 
-			public it(ISshChannel channel)
+			public ChannelEntry(ISshChannel channel)
 			{
 				this.channel = channel;
 			}
 
-			public ISshChannel b()
+			public ISshChannel GetChannel()
 			{
 				return channel;
 			}
 		}
 
-		internal ISshStream bwg;
+		internal ISshStream stream;
 
-		internal ISshChannelAcceptor bwh;
+		internal ISshChannelAcceptor channelAcceptor;
 
-		internal byte[] bwi;
+		internal byte[] sessionId;
 
-		internal ICryptoTransform bwj;
+		internal ICryptoTransform outboundCipher;
 
-		internal SshHostContext bwk;
+		internal SshHostContext hostContext;
 
-		internal readonly object bwl = new object();
+		internal readonly object syncRoot = new object();
 
-		internal bool bwm;
+		internal bool closed;
 
-		internal AuthResult bwo;
+		internal AuthResult authResult;
 
-		private readonly Dictionary<int, it> channels = new Dictionary<int, it>();
+		private readonly Dictionary<int, ChannelEntry> channels = new Dictionary<int, ChannelEntry>();
 
 		private int nextChannel;
 
 		protected ErrorReporter(SshHostContext host, ISshChannelAcceptor acceptor)
 		{
-			bwk = host;
-			bwh = acceptor;
+			hostContext = host;
+			channelAcceptor = acceptor;
 		}
 
 		internal abstract ITransportLayer Transport { get; }
@@ -68,11 +68,11 @@ namespace Devart.Security.Ssh
 
 		public abstract void SendIgnore(string data);
 
-		internal it a(int channelId)
+		internal ChannelEntry GetChannelEntry(int channelId)
 		{
-			lock (bwl)
+			lock (syncRoot)
 			{
-				it entry;
+				ChannelEntry entry;
 				channels.TryGetValue(channelId, out entry);
 				return entry;
 			}
@@ -80,44 +80,44 @@ namespace Devart.Security.Ssh
 
 		internal int RegisterChannel(ISshChannel channel)
 		{
-			lock (bwl)
+			lock (syncRoot)
 			{
-				channels.Add(nextChannel, new it(channel));
+				channels.Add(nextChannel, new ChannelEntry(channel));
 				return nextChannel++;
 			}
 		}
 
 		internal void RemoveChannel(int channelId)
 		{
-			lock (bwl)
+			lock (syncRoot)
 			{
 				channels.Remove(channelId);
 			}
 		}
 
 		// A transport failure ends the connection.
-		internal void a(Exception exception, string message)
+		internal void HandleTransportError(Exception exception, string message)
 		{
-			if (!bwm)
+			if (!closed)
 			{
-				bwm = true;
-				bwg?.i();
+				closed = true;
+				stream?.Close();
 			}
 		}
 
-		public ISshChannelAcceptor n()
+		public ISshChannelAcceptor GetAcceptor()
 		{
-			return bwh;
+			return channelAcceptor;
 		}
 
 		// After a re-key, sends what the channels held back meanwhile.
-		internal void u()
+		internal void FlushChannels()
 		{
-			lock (bwl)
+			lock (syncRoot)
 			{
-				foreach (it entry in new List<it>(channels.Values))
+				foreach (ChannelEntry entry in new List<ChannelEntry>(channels.Values))
 				{
-					((SshChannel)entry.b()).Flush();
+					((SshChannel)entry.GetChannel()).Flush();
 				}
 			}
 		}

@@ -2,10 +2,10 @@ namespace Devart.Security.Ssh
 {
 	internal interface IAuthCredentials
 	{
-		string a { get; set; }
+		string UserName { get; set; }
 
-		string b { get; set; }
+		string Password { get; set; }
 
-		string g { get; set; }
+		string ServerVersion { get; set; }
 	}
 }

@@ -2,6 +2,6 @@ namespace Devart.Security.Ssh
 {
 	internal interface IBooleanWriter
 	{
-		void a(bool value);
+		void WriteBoolean(bool value);
 	}
 }

@@ -2,7 +2,7 @@ namespace Devart.Security.Ssh
 {
 	internal interface ISshChannel
 	{
-		ISshDataWriter h();
+		ISshDataWriter GetWriter();
 
 		void Write(byte[] data, int offset, int count);
 

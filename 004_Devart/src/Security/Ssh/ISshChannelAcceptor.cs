@@ -6,26 +6,26 @@ namespace Devart.Security.Ssh
 	internal interface ISshChannelAcceptor
 	{
 		// Keyboard-interactive prompts: fill responses.
-		void a(string name, string instruction, string[] prompts, string[] responses);
+		void OnPrompts(string name, string instruction, string[] prompts, string[] responses);
 
 		// IGNORE data.
-		void a(byte[] data);
+		void OnIgnore(byte[] data);
 
 		// DEBUG message.
-		void a(bool alwaysDisplay, byte[] message);
+		void OnDebug(bool alwaysDisplay, byte[] message);
 
-		void a(Exception exception, string message);
+		void OnError(Exception exception, string message);
 
 		// The server disconnected or the socket ended.
-		void a();
+		void OnDisconnected();
 
 		// A packet nobody handles, or a global request's failure: its type and the rest.
-		void a(byte type, byte[] data);
+		void OnUnhandledPacket(byte type, byte[] data);
 
 		// A forwarded-tcpip channel offered by the server.
-		ChannelOpenResult a(string connectedHost, int connectedPort, string originHost, int originPort);
+		ChannelOpenResult OnForwardedChannelRequest(string connectedHost, int connectedPort, string originHost, int originPort);
 
 		// The accepted channel, before its confirmation is sent.
-		void a(ISshDataWriter writer, ISshChannel channel);
+		void OnChannelAccepted(ISshDataWriter writer, ISshChannel channel);
 	}
 }

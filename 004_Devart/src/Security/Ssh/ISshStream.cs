@@ -1,12 +1,12 @@
 namespace Devart.Security.Ssh
 {
-	// Implemented by the caller over its socket: c writes, h flushes, i closes.
+	// Implemented by the caller over its socket.
 	internal interface ISshStream
 	{
-		void c(byte[] buffer, int offset, int count);
+		void Write(byte[] buffer, int offset, int count);
 
-		void h();
+		void Flush();
 
-		void i();
+		void Close();
 	}
 }

@@ -9,7 +9,7 @@ using Devart.Cryptography.PKI;
 namespace Devart.Security.Ssh
 {
 	// diffie-hellman-group14-sha256 with an ssh-rsa or ssh-dss host key, aes-ctr and hmac. The
-	// first exchange runs on the caller's thread; a re-key is driven by the packets handed to f.
+	// first exchange runs on the caller's thread; a re-key is driven by the packets handed to HandlePacket.
 	internal class KeyExchange
 	{
 		private static readonly BigNumber Prime = new BigNumber(EdByteComparer.FromHex("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AACAA68FFFFFFFFFFFFFFFF"));
@@ -44,9 +44,9 @@ namespace Devart.Security.Ssh
 			this.sessionId = sessionId;
 		}
 
-		public bool l()
+		public bool RunInitialExchange()
 		{
-			m();
+			SendKexInit();
 			if (!ServerInit(Expect(PacketTypeSsh2.KEXINIT)) || !Reply(Expect(PacketTypeSsh2.KEXDH_REPLY), false))
 			{
 				return false;
@@ -57,31 +57,31 @@ namespace Devart.Security.Ssh
 			return true;
 		}
 
-		public void m()
+		public void SendKexInit()
 		{
 			byte[] cookie = new byte[16];
 			RandomNumberGenerator.Create().GetBytes(cookie);
 			PacketBuffer init = new PacketBuffer();
-			init.a(PacketTypeSsh2.KEXINIT);
-			init.a(cookie);
+			init.WriteType(PacketTypeSsh2.KEXINIT);
+			init.WriteBytes(cookie);
 			foreach (string list in Lists)
 			{
-				init.a(list);
+				init.WriteString(list);
 			}
-			((IBooleanWriter)init).a(false);
-			init.b(0);
-			clientInit = init.b();
+			((IBooleanWriter)init).WriteBoolean(false);
+			init.WriteUInt32(0);
+			clientInit = init.GetBytes();
 			authenticator.SendPayload(clientInit);
 		}
 
-		public void f(SshPacket packet)
+		public void HandlePacket(SshPacket packet)
 		{
 			PacketTypeSsh2 type = (PacketTypeSsh2)packet.GetPayload()[0];
 			if (type == PacketTypeSsh2.KEXINIT)
 			{
 				if (clientInit == null)
 				{
-					m();
+					SendKexInit();
 				}
 				if (!ServerInit(packet))
 				{
@@ -104,8 +104,8 @@ namespace Devart.Security.Ssh
 			{
 				// Anything else the server sends meanwhile goes to the host, as outside an exchange.
 				PacketReader reader = new PacketReader(packet.GetPayload());
-				reader.e();
-				authenticator.n().a((byte)type, reader.f());
+				reader.ReadType();
+				authenticator.GetAcceptor().OnUnhandledPacket((byte)type, reader.ReadRest());
 			}
 		}
 
@@ -131,7 +131,7 @@ namespace Devart.Security.Ssh
 			chosen = new string[6];
 			for (int i = 0; i < chosen.Length; i++)
 			{
-				string[] offered = BinaryHelper.GetString(reader.m()).Split(',');
+				string[] offered = BinaryHelper.GetString(reader.ReadString()).Split(',');
 				chosen[i] = Array.Find(Lists[i].Split(','), name => SshBinary.ContainsString(offered, name));
 				if (chosen[i] == null)
 				{
@@ -143,9 +143,9 @@ namespace Devart.Security.Ssh
 			x = new BigNumber(random);
 			e = new BigNumber(2L).ModPow(x, Prime);
 			PacketBuffer init = new PacketBuffer();
-			init.a(PacketTypeSsh2.KEXDH_INIT);
-			init.a(Mpint(e));
-			authenticator.SendPayload(init.b());
+			init.WriteType(PacketTypeSsh2.KEXDH_INIT);
+			init.WriteBytes(Mpint(e));
+			authenticator.SendPayload(init.GetBytes());
 			return true;
 		}
 
@@ -154,24 +154,24 @@ namespace Devart.Security.Ssh
 		private bool Reply(SshPacket packet, bool rekey)
 		{
 			PacketReader reader = new PacketReader(packet.GetPayload());
-			reader.e();
-			byte[] hostKey = reader.m();
-			BigNumber f = new BigNumber(reader.m());
-			byte[] signature = reader.m();
+			reader.ReadType();
+			byte[] hostKey = reader.ReadString();
+			BigNumber f = new BigNumber(reader.ReadString());
+			byte[] signature = reader.ReadString();
 			byte[] secret = Mpint(f.ModPow(x, Prime));
 			PacketBuffer exchange = new PacketBuffer();
-			exchange.a(((SshAuthCredentials)authenticator.Credentials).h);
-			exchange.a(authenticator.Credentials.g);
-			exchange.b(clientInit);
-			exchange.b(serverInit);
-			exchange.b(hostKey);
-			exchange.a(Mpint(e));
-			exchange.a(Mpint(f));
-			exchange.a(secret);
+			exchange.WriteString(((SshAuthCredentials)authenticator.Credentials).ClientVersion);
+			exchange.WriteString(authenticator.Credentials.ServerVersion);
+			exchange.WriteString(clientInit);
+			exchange.WriteString(serverInit);
+			exchange.WriteString(hostKey);
+			exchange.WriteBytes(Mpint(e));
+			exchange.WriteBytes(Mpint(f));
+			exchange.WriteBytes(secret);
 			byte[] hash;
 			using (SHA256 sha = SHA256.Create())
 			{
-				hash = sha.ComputeHash(exchange.b());
+				hash = sha.ComputeHash(exchange.GetBytes());
 			}
 			if (!VerifyHostKey(hostKey, signature, hash))
 			{
@@ -188,10 +188,10 @@ namespace Devart.Security.Ssh
 			outgoingMac = new HmacProvider(chosen[4], Derive(secret, hash, 'E', HmacProvider.KeyLength(chosen[4])));
 			incomingMac = new HmacProvider(chosen[5], Derive(secret, hash, 'F', HmacProvider.KeyLength(chosen[5])));
 			PacketBuffer newKeys = new PacketBuffer();
-			newKeys.a(PacketTypeSsh2.NEWKEYS);
-			lock (authenticator.bwl)
+			newKeys.WriteType(PacketTypeSsh2.NEWKEYS);
+			lock (authenticator.syncRoot)
 			{
-				authenticator.SendPayload(newKeys.b());
+				authenticator.SendPayload(newKeys.GetBytes());
 				if (rekey)
 				{
 					authenticator.SetOutboundKeys(sessionId, encryptor, outgoingMac);
@@ -204,8 +204,8 @@ namespace Devart.Security.Ssh
 		{
 			PacketReader key = new PacketReader(hostKey);
 			PacketReader signature = new PacketReader(signatureBlob);
-			string name = BinaryHelper.GetString(key.m());
-			if (name != chosen[1] || BinaryHelper.GetString(signature.m()) != name)
+			string name = BinaryHelper.GetString(key.ReadString());
+			if (name != chosen[1] || BinaryHelper.GetString(signature.ReadString()) != name)
 			{
 				return false;
 			}
@@ -214,15 +214,15 @@ namespace Devart.Security.Ssh
 			{
 				if (name == "ssh-rsa")
 				{
-					BigNumber exponent = new BigNumber(key.m());
-					new RsaPublicKey(exponent, new BigNumber(key.m())).VerifyDigest(signature.m(), digest);
+					BigNumber exponent = new BigNumber(key.ReadString());
+					new RsaPublicKey(exponent, new BigNumber(key.ReadString())).VerifyDigest(signature.ReadString(), digest);
 				}
 				else
 				{
-					BigNumber p = new BigNumber(key.m());
-					BigNumber q = new BigNumber(key.m());
-					BigNumber g = new BigNumber(key.m());
-					new DsaPublicKey(p, g, q, new BigNumber(key.m())).Verify(signature.m(), digest);
+					BigNumber p = new BigNumber(key.ReadString());
+					BigNumber q = new BigNumber(key.ReadString());
+					BigNumber g = new BigNumber(key.ReadString());
+					new DsaPublicKey(p, g, q, new BigNumber(key.ReadString())).Verify(signature.ReadString(), digest);
 				}
 			}
 			catch (SignatureVerificationException)
@@ -238,18 +238,18 @@ namespace Devart.Security.Ssh
 			using (SHA256 sha = SHA256.Create())
 			{
 				PacketBuffer input = new PacketBuffer();
-				input.a(secret);
-				input.a(hash);
-				input.a(new byte[] { (byte)letter });
-				input.a(sessionId);
-				byte[] key = sha.ComputeHash(input.b());
+				input.WriteBytes(secret);
+				input.WriteBytes(hash);
+				input.WriteBytes(new byte[] { (byte)letter });
+				input.WriteBytes(sessionId);
+				byte[] key = sha.ComputeHash(input.GetBytes());
 				while (key.Length < length)
 				{
 					PacketBuffer more = new PacketBuffer();
-					more.a(secret);
-					more.a(hash);
-					more.a(key);
-					byte[] next = sha.ComputeHash(more.b());
+					more.WriteBytes(secret);
+					more.WriteBytes(hash);
+					more.WriteBytes(key);
+					byte[] next = sha.ComputeHash(more.GetBytes());
 					byte[] longer = new byte[key.Length + next.Length];
 					Buffer.BlockCopy(key, 0, longer, 0, key.Length);
 					Buffer.BlockCopy(next, 0, longer, key.Length, next.Length);

@@ -8,38 +8,38 @@ namespace Devart.Security.Ssh
 	{
 		private readonly MemoryStream stream = new MemoryStream();
 
-		public void a(PacketTypeSsh2 type)
+		public void WriteType(PacketTypeSsh2 type)
 		{
 			stream.WriteByte((byte)type);
 		}
 
-		public void a(string value)
+		public void WriteString(string value)
 		{
-			b(Encoding.UTF8.GetBytes(value ?? ""));
+			WriteString(Encoding.UTF8.GetBytes(value ?? ""));
 		}
 
-		public void b(byte[] data)
+		public void WriteString(byte[] data)
 		{
-			b(data.Length);
-			a(data);
+			WriteUInt32(data.Length);
+			WriteBytes(data);
 		}
 
-		public void b(int value)
+		public void WriteUInt32(int value)
 		{
 			SshBinary.WriteInt32ToStream(stream, value);
 		}
 
-		public void a(byte[] data)
+		public void WriteBytes(byte[] data)
 		{
 			stream.Write(data, 0, data.Length);
 		}
 
-		public byte[] b()
+		public byte[] GetBytes()
 		{
 			return stream.ToArray();
 		}
 
-		void IBooleanWriter.a(bool value)
+		void IBooleanWriter.WriteBoolean(bool value)
 		{
 			stream.WriteByte((byte)(value ? 1 : 0));
 		}

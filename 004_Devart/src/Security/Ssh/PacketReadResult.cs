@@ -26,7 +26,7 @@ namespace Devart.Security.Ssh
 		{
 			lock (packets)
 			{
-				kind = TransportErrorKind.c;
+				kind = TransportErrorKind.Error;
 				message = strMessage;
 				Monitor.PulseAll(packets);
 			}
@@ -36,15 +36,15 @@ namespace Devart.Security.Ssh
 		{
 			lock (packets)
 			{
-				if (kind == TransportErrorKind.a)
+				if (kind == TransportErrorKind.None)
 				{
-					kind = TransportErrorKind.b;
+					kind = TransportErrorKind.Closed;
 				}
 				Monitor.PulseAll(packets);
 			}
 		}
 
-		public bool b()
+		public bool HasPacket()
 		{
 			lock (packets)
 			{
@@ -52,28 +52,28 @@ namespace Devart.Security.Ssh
 			}
 		}
 
-		public void i()
+		public void WaitForPacket()
 		{
 			lock (packets)
 			{
-				while (packets.Count == 0 && kind == TransportErrorKind.a)
+				while (packets.Count == 0 && kind == TransportErrorKind.None)
 				{
 					Monitor.Wait(packets);
 				}
 			}
 		}
 
-		public TransportErrorKind g()
+		public TransportErrorKind GetErrorKind()
 		{
 			return kind;
 		}
 
-		public string h()
+		public string GetErrorMessage()
 		{
 			return message;
 		}
 
-		public SshPacket c()
+		public SshPacket TakePacket()
 		{
 			lock (packets)
 			{

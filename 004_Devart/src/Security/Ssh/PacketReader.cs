@@ -14,15 +14,15 @@ namespace Devart.Security.Ssh
 			this.data = data;
 		}
 
-		public PacketTypeSsh2 e()
+		public PacketTypeSsh2 ReadType()
 		{
 			return (PacketTypeSsh2)data[position++];
 		}
 
-		public byte[] m()
+		public byte[] ReadString()
 		{
-			int length = cjg();
-			if (length < 0 || length > p())
+			int length = ReadUInt32();
+			if (length < 0 || length > GetRemainingLength())
 			{
 				throw new SshException("string length is invalid");
 			}
@@ -32,9 +32,9 @@ namespace Devart.Security.Ssh
 			return value;
 		}
 
-		public int cjg()
+		public int ReadUInt32()
 		{
-			if (p() < 4)
+			if (GetRemainingLength() < 4)
 			{
 				throw new SshException("packet is too short");
 			}
@@ -43,20 +43,20 @@ namespace Devart.Security.Ssh
 			return value;
 		}
 
-		public bool k()
+		public bool ReadBoolean()
 		{
 			return data[position++] != 0;
 		}
 
-		public byte[] f()
+		public byte[] ReadRest()
 		{
-			byte[] rest = new byte[p()];
+			byte[] rest = new byte[GetRemainingLength()];
 			Buffer.BlockCopy(data, position, rest, 0, rest.Length);
 			position = data.Length;
 			return rest;
 		}
 
-		public int p()
+		public int GetRemainingLength()
 		{
 			return data.Length - position;
 		}

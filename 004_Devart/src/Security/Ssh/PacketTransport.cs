@@ -36,17 +36,17 @@ namespace Devart.Security.Ssh
 		{
 		}
 
-		public void a(IPacketHandler packetHandler)
+		public void SetHandler(IPacketHandler packetHandler)
 		{
 			handler = packetHandler;
 		}
 
-		public IPacketHandler a()
+		public IPacketHandler GetHandler()
 		{
 			return handler;
 		}
 
-		public void a(ICryptoTransform transform, IMacProvider mac)
+		public void SetInboundKeys(ICryptoTransform transform, IMacProvider mac)
 		{
 			lock (this)
 			{

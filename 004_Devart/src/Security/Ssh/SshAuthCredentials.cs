@@ -1,6 +1,6 @@
 namespace Devart.Security.Ssh
 {
-	// a user, b password, g the server's identification line, h the client's.
+	// ServerVersion is the server's identification line, ClientVersion the client's.
 	internal class SshAuthCredentials : IAuthCredentials
 	{
 		private string user;
@@ -9,12 +9,12 @@ namespace Devart.Security.Ssh
 
 		private string serverVersion;
 
-		public string h;
+		public string ClientVersion;
 
-		string IAuthCredentials.a { get { return user; } set { user = value; } }
+		string IAuthCredentials.UserName { get { return user; } set { user = value; } }
 
-		string IAuthCredentials.b { get { return password; } set { password = value; } }
+		string IAuthCredentials.Password { get { return password; } set { password = value; } }
 
-		string IAuthCredentials.g { get { return serverVersion; } set { serverVersion = value; } }
+		string IAuthCredentials.ServerVersion { get { return serverVersion; } set { serverVersion = value; } }
 	}
 }

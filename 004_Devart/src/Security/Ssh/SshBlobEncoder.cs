@@ -5,7 +5,7 @@ namespace Devart.Security.Ssh
 	internal static class SshBlobEncoder
 	{
 		// The SSH name of a public key algorithm.
-		public static string a(PublicKeyAlgorithm algorithm)
+		public static string GetAlgorithmName(PublicKeyAlgorithm algorithm)
 		{
 			switch (algorithm)
 			{

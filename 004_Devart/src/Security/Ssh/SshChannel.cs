@@ -53,12 +53,12 @@ namespace Devart.Security.Ssh
 			open = true;
 		}
 
-		public int d()
+		public int GetLocalId()
 		{
 			return localId;
 		}
 
-		public ISshDataWriter h()
+		public ISshDataWriter GetWriter()
 		{
 			return writer;
 		}
@@ -67,7 +67,7 @@ namespace Devart.Security.Ssh
 		{
 			byte[] copy = new byte[count];
 			Buffer.BlockCopy(data, offset, copy, 0, count);
-			lock (owner.bwl)
+			lock (owner.syncRoot)
 			{
 				if (eofRequested || closeRequested)
 				{
@@ -80,7 +80,7 @@ namespace Devart.Security.Ssh
 
 		public void SendEof()
 		{
-			lock (owner.bwl)
+			lock (owner.syncRoot)
 			{
 				eofRequested = true;
 				Flush();
@@ -89,38 +89,38 @@ namespace Devart.Security.Ssh
 
 		public void Close()
 		{
-			lock (owner.bwl)
+			lock (owner.syncRoot)
 			{
 				closeRequested = true;
 				Flush();
 			}
 		}
 
-		internal void a(ISshDataWriter dataWriter, PacketTypeSsh2 type, int length, PacketReader reader)
+		internal void HandleMessage(ISshDataWriter dataWriter, PacketTypeSsh2 type, int length, PacketReader reader)
 		{
 			switch (type)
 			{
 				case PacketTypeSsh2.CHANNEL_OPEN_CONFIRMATION:
-					remoteId = reader.cjg();
-					remoteWindow = reader.cjg();
-					remoteMaxPacket = reader.cjg();
+					remoteId = reader.ReadUInt32();
+					remoteWindow = reader.ReadUInt32();
+					remoteMaxPacket = reader.ReadUInt32();
 					open = true;
 					break;
 				case PacketTypeSsh2.CHANNEL_OPEN_FAILURE:
-					reader.cjg();
+					reader.ReadUInt32();
 					owner.RemoveChannel(localId);
-					dataWriter.OnClose(System.Text.Encoding.UTF8.GetString(reader.m()));
+					dataWriter.OnClose(System.Text.Encoding.UTF8.GetString(reader.ReadString()));
 					return;
 				case PacketTypeSsh2.CHANNEL_WINDOW_ADJUST:
-					remoteWindow += reader.cjg();
+					remoteWindow += reader.ReadUInt32();
 					break;
 				case PacketTypeSsh2.CHANNEL_DATA:
 				case PacketTypeSsh2.CHANNEL_EXTENDED_DATA:
 					if (type == PacketTypeSsh2.CHANNEL_EXTENDED_DATA)
 					{
-						reader.cjg();
+						reader.ReadUInt32();
 					}
-					byte[] data = reader.m();
+					byte[] data = reader.ReadString();
 					consumed += data.Length;
 					dataWriter.OnData(data, 0, data.Length);
 					break;
@@ -138,12 +138,12 @@ namespace Devart.Security.Ssh
 					}
 					break;
 				case PacketTypeSsh2.CHANNEL_REQUEST:
-					reader.m();
-					if (reader.k())
+					reader.ReadString();
+					if (reader.ReadBoolean())
 					{
 						PacketBuffer reply = new PacketBuffer();
-						reply.a(PacketTypeSsh2.CHANNEL_FAILURE);
-						reply.b(remoteId);
+						reply.WriteType(PacketTypeSsh2.CHANNEL_FAILURE);
+						reply.WriteUInt32(remoteId);
 						Send(reply);
 					}
 					break;
@@ -155,7 +155,7 @@ namespace Devart.Security.Ssh
 		// EOF and close once the data is out, and a window adjust when half the window is used.
 		internal void Flush()
 		{
-			lock (owner.bwl)
+			lock (owner.syncRoot)
 			{
 				if (!open || closeSent || owner.IsKeyExchanging)
 				{
@@ -166,10 +166,10 @@ namespace Devart.Security.Ssh
 					byte[] head = pending.Peek();
 					int count = Math.Min(Math.Min(head.Length - pendingOffset, remoteWindow), remoteMaxPacket);
 					PacketBuffer message = new PacketBuffer();
-					message.a(PacketTypeSsh2.CHANNEL_DATA);
-					message.b(remoteId);
-					message.b(count);
-					message.a(count == head.Length && pendingOffset == 0 ? head : Slice(head, pendingOffset, count));
+					message.WriteType(PacketTypeSsh2.CHANNEL_DATA);
+					message.WriteUInt32(remoteId);
+					message.WriteUInt32(count);
+					message.WriteBytes(count == head.Length && pendingOffset == 0 ? head : Slice(head, pendingOffset, count));
 					Send(message);
 					remoteWindow -= count;
 					pendingOffset += count;
@@ -179,12 +179,12 @@ namespace Devart.Security.Ssh
 						pendingOffset = 0;
 					}
 				}
-				if (consumed >= owner.bwk.r() / 2 && !closeRequested)
+				if (consumed >= owner.hostContext.GetWindowSize() / 2 && !closeRequested)
 				{
 					PacketBuffer adjust = new PacketBuffer();
-					adjust.a(PacketTypeSsh2.CHANNEL_WINDOW_ADJUST);
-					adjust.b(remoteId);
-					adjust.b(consumed);
+					adjust.WriteType(PacketTypeSsh2.CHANNEL_WINDOW_ADJUST);
+					adjust.WriteUInt32(remoteId);
+					adjust.WriteUInt32(consumed);
 					Send(adjust);
 					consumed = 0;
 				}
@@ -218,14 +218,14 @@ namespace Devart.Security.Ssh
 		private PacketBuffer Message(PacketTypeSsh2 type)
 		{
 			PacketBuffer message = new PacketBuffer();
-			message.a(type);
-			message.b(remoteId);
+			message.WriteType(type);
+			message.WriteUInt32(remoteId);
 			return message;
 		}
 
 		private void Send(PacketBuffer message)
 		{
-			((SshUserAuthenticator)owner).SendPayload(message.b());
+			((SshUserAuthenticator)owner).SendPayload(message.GetBytes());
 		}
 
 		private static byte[] Slice(byte[] data, int offset, int count)

@@ -42,57 +42,57 @@ namespace Devart.Security.Ssh
 			random = new Random();
 		}
 
-		public string g()
+		public string GetUser()
 		{
 			return user;
 		}
 
-		public string h()
+		public string GetPassword()
 		{
 			return password;
 		}
 
-		public string i()
+		public string GetPrivateKey()
 		{
 			return privateKey;
 		}
 
-		public AuthMethod f()
+		public AuthMethod GetAuthMethod()
 		{
 			return method;
 		}
 
-		public StorageType u()
+		public StorageType GetStorageType()
 		{
 			return storage;
 		}
 
-		public Random p()
+		public Random GetRandom()
 		{
 			return random;
 		}
 
-		public bool q()
+		public bool ShouldCheckMac()
 		{
 			return checkMac;
 		}
 
-		public int r()
+		public int GetWindowSize()
 		{
 			return window;
 		}
 
-		public int s()
+		public int GetMaxPacketSize()
 		{
 			return maxPacket;
 		}
 
-		public string v()
+		public string GetServerVersion()
 		{
 			return serverVersion;
 		}
 
-		public string w()
+		public string GetClientVersion()
 		{
 			return clientVersion;
 		}

@@ -22,12 +22,12 @@ namespace Devart.Security.Ssh
 			this.key = key;
 		}
 
-		public static SshKeySigner c(string path, string passphrase)
+		public static SshKeySigner FromFile(string path, string passphrase)
 		{
-			return b(File.ReadAllBytes(path), passphrase);
+			return FromKeyText(File.ReadAllBytes(path), passphrase);
 		}
 
-		public static SshKeySigner b(string resourceName, string passphrase)
+		public static SshKeySigner FromResource(string resourceName, string passphrase)
 		{
 			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
 			{
@@ -37,7 +37,7 @@ namespace Devart.Security.Ssh
 					{
 						byte[] bytes = new byte[stream.Length];
 						SshBinary.ReadExactly(stream, bytes, 0, bytes.Length);
-						return b(bytes, passphrase);
+						return FromKeyText(bytes, passphrase);
 					}
 				}
 			}
@@ -45,17 +45,17 @@ namespace Devart.Security.Ssh
 		}
 
 		// name is a registry key path (HKEY_CURRENT_USER\...) whose default value holds the key.
-		public static SshKeySigner a(string name, string passphrase)
+		public static SshKeySigner FromRegistry(string name, string passphrase)
 		{
 			object value = Registry.GetValue(name, "", null);
 			if (value == null)
 			{
 				throw new SshException("key " + name + " is not found in the registry");
 			}
-			return b(value as byte[] ?? Encoding.ASCII.GetBytes(value.ToString()), passphrase);
+			return FromKeyText(value as byte[] ?? Encoding.ASCII.GetBytes(value.ToString()), passphrase);
 		}
 
-		public static SshKeySigner b(byte[] keyText, string passphrase)
+		public static SshKeySigner FromKeyText(byte[] keyText, string passphrase)
 		{
 			string text = Encoding.ASCII.GetString(keyText);
 			bool dsa = text.Contains("-----BEGIN DSA PRIVATE KEY-----");
@@ -96,23 +96,23 @@ namespace Devart.Security.Ssh
 			return new SshKeySigner(new RsaPrivateKey(n[2], n[3], n[1], n[8], n[5], n[4]));
 		}
 
-		public PublicKeyAlgorithm b()
+		public PublicKeyAlgorithm GetAlgorithm()
 		{
 			return key.GetAlgorithm();
 		}
 
-		public byte[] d()
+		public byte[] GetPublicKeyBlob()
 		{
 			KeyBlobWriter writer = new KeyBlobWriter();
-			writer.WriteString(Encoding.ASCII.GetBytes(SshBlobEncoder.a(b())));
+			writer.WriteString(Encoding.ASCII.GetBytes(SshBlobEncoder.GetAlgorithmName(GetAlgorithm())));
 			key.GetParameters().WriteTo(writer);
 			return writer.ToArray();
 		}
 
 		// ssh-rsa signs the data (SHA-1 inside); ssh-dss signs its SHA-1 hash.
-		public byte[] c(byte[] data)
+		public byte[] Sign(byte[] data)
 		{
-			if (b() == PublicKeyAlgorithm.DSA)
+			if (GetAlgorithm() == PublicKeyAlgorithm.DSA)
 			{
 				data = new SHA1CryptoServiceProvider().ComputeHash(data);
 			}

@@ -45,8 +45,8 @@ namespace Devart.Security.Ssh
 			{
 				Buffer.BlockCopy(mac, 0, buffer, dataLength, mac.Length);
 			}
-			stream.c(buffer, 0, buffer.Length);
-			stream.h();
+			stream.Write(buffer, 0, buffer.Length);
+			stream.Flush();
 		}
 
 		public void WriteTo(byte[] buffer, int offset, bool includeMac)
@@ -102,7 +102,7 @@ namespace Devart.Security.Ssh
 			return packet;
 		}
 
-		public static SshPacket ParseEncrypted(byte[] firstBlock, byte[] data, int offset, ICryptoTransform decryptor, int bufferSize, IMacProvider macProvider)
+		public static SshPacket ParseEncrypted(byte[] firstBlock, byte[] data, int offset, ICryptoTransform decryptor, int sequenceNumber, IMacProvider macProvider)
 		{
 			SshPacket packet = new SshPacket();
 			packet.length = SshBinary.ParseInt32(firstBlock, 0);
@@ -111,16 +111,16 @@ namespace Devart.Security.Ssh
 				throw new SshException(string.Format("packet size {0} is invalid", packet.length));
 			}
 			PacketBuffer buffer = new PacketBuffer();
-			buffer.b(bufferSize);
-			buffer.a(firstBlock);
+			buffer.WriteUInt32(sequenceNumber);
+			buffer.WriteBytes(firstBlock);
 			if (packet.length > decryptor.OutputBlockSize - 4)
 			{
 				byte[] rest = new byte[packet.length - (decryptor.OutputBlockSize - 4)];
 				decryptor.TransformBlock(data, offset, rest.Length, rest, 0);
 				offset += rest.Length;
-				buffer.a(rest);
+				buffer.WriteBytes(rest);
 			}
-			byte[] plain = buffer.b();
+			byte[] plain = buffer.GetBytes();
 			int paddingLength = plain[8];
 			if (paddingLength < 4)
 			{

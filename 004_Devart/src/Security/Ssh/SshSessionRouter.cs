@@ -4,27 +4,27 @@ namespace Devart.Security.Ssh
 {
 	internal partial class SshSessionRouter : IPacketHandler, ISshPacketHandler
 	{
-		private SshUserAuthenticator clg;
+		private SshUserAuthenticator connection;
 
 		internal SshSessionRouter(SshUserAuthenticator authenticator)
 		{
-			clg = authenticator;
+			connection = authenticator;
 		}
 
 		public void HandlePacket(SshPacket packet)
 		{
-			clg.DispatchPacket(packet);
+			connection.DispatchPacket(packet);
 		}
 
 		public void ReportError(Exception exception, string strMessage)
 		{
-			((ErrorReporter)clg).a(exception, strMessage);
-			clg.n().a(exception, strMessage);
+			((ErrorReporter)connection).HandleTransportError(exception, strMessage);
+			connection.GetAcceptor().OnError(exception, strMessage);
 		}
 
 		public void Finish()
 		{
-			clg.n().a();
+			connection.GetAcceptor().OnDisconnected();
 		}
 	}
 }

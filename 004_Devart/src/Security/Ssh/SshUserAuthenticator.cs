@@ -24,14 +24,14 @@ namespace Devart.Security.Ssh
 		public SshUserAuthenticator(SshHostContext host, ISshChannelAcceptor acceptor, string userName, string password) : base(host, acceptor)
 		{
 			this.credentials = new SshAuthCredentials();
-			((IAuthCredentials)this.credentials).a = userName;
-			((IAuthCredentials)this.credentials).b = password;
-			((IAuthCredentials)this.credentials).g = host.v();
-			this.credentials.h = host.w();
+			((IAuthCredentials)this.credentials).UserName = userName;
+			((IAuthCredentials)this.credentials).Password = password;
+			((IAuthCredentials)this.credentials).ServerVersion = host.GetServerVersion();
+			this.credentials.ClientVersion = host.GetClientVersion();
 			// During authentication, ReceivePacket reads through PacketReadResult. The handler is
 			// replaced by SshSessionRouter once the server accepts the user.
 			this.transport = new PacketTransport((ErrorReporter)null);
-			this.transport.a((IPacketHandler)new PacketReadResult());
+			this.transport.SetHandler((IPacketHandler)new PacketReadResult());
 		}
 		internal override ITransportLayer Transport
 		{
@@ -56,33 +56,33 @@ namespace Devart.Security.Ssh
 		}
 		internal override AuthResult Authenticate(ISshStream stream)
 		{
-			this.bwg = stream;
+			this.stream = stream;
 			// The first exchange has no session id yet. If it fails, the stream is closed and
 			// failure is returned before any request is sent.
 			KeyExchange initialExchange = new KeyExchange(this, null);
-			if (!initialExchange.l())
+			if (!initialExchange.RunInitialExchange())
 			{
-				this.bwg.i();
-				return AuthResult.b;
+				this.stream.Close();
+				return AuthResult.Failure;
 			}
 			// The server must accept ssh-userauth before any USERAUTH_REQUEST may be sent.
 			this.RequestService("ssh-userauth");
-			this.bwo = this.SendAuthRequest();
-			return this.bwo;
+			this.authResult = this.SendAuthRequest();
+			return this.authResult;
 		}
 		private void RequestService(string serviceName)
 		{
 			PacketBuffer request = new PacketBuffer();
-			request.a(PacketTypeSsh2.SERVICE_REQUEST);
-			request.a(serviceName);
-			this.SendPayload(request.b());
+			request.WriteType(PacketTypeSsh2.SERVICE_REQUEST);
+			request.WriteString(serviceName);
+			this.SendPayload(request.GetBytes());
 			PacketReader reader = new PacketReader(this.ReceivePacket().GetPayload());
-			PacketTypeSsh2 type = reader.e();
+			PacketTypeSsh2 type = reader.ReadType();
 			if (type != PacketTypeSsh2.SERVICE_ACCEPT)
 			{
 				throw new SshException("service establishment failed " + type);
 			}
-			string acceptedName = BinaryHelper.GetString(reader.m());
+			string acceptedName = BinaryHelper.GetString(reader.ReadString());
 			// The accept must name the same service, or the two sides are out of step.
 			if (serviceName != acceptedName)
 			{
@@ -93,77 +93,77 @@ namespace Devart.Security.Ssh
 		{
 			string serviceName = "ssh-connection";
 			PacketBuffer request = new PacketBuffer();
-			request.a(PacketTypeSsh2.USERAUTH_REQUEST);
-			request.a(bwk.g());
-			if (bwk.f() == AuthMethod.b)
+			request.WriteType(PacketTypeSsh2.USERAUTH_REQUEST);
+			request.WriteString(hostContext.GetUser());
+			if (hostContext.GetAuthMethod() == AuthMethod.Password)
 			{
 				// The false flag that follows marks a plain login, not a password change.
-				request.a(serviceName);
-				request.a("password");
-				((IBooleanWriter)request).a(false);
-				request.a(bwk.h());
+				request.WriteString(serviceName);
+				request.WriteString("password");
+				((IBooleanWriter)request).WriteBoolean(false);
+				request.WriteString(hostContext.GetPassword());
 			}
-			else if (bwk.f() == AuthMethod.c)
+			else if (hostContext.GetAuthMethod() == AuthMethod.KeyboardInteractive)
 			{
-				request.a(serviceName);
-				request.a("keyboard-interactive");
+				request.WriteString(serviceName);
+				request.WriteString("keyboard-interactive");
 				// An empty language tag and empty submethods let the server choose the prompts.
-				request.a("");
-				request.a("");
+				request.WriteString("");
+				request.WriteString("");
 			}
 			else
 			{
 				SshKeySigner signer = null;
-				StorageType storage = bwk.u();
+				StorageType storage = hostContext.GetStorageType();
 				switch (storage)
 				{
 					case StorageType.WinStorage:
-						signer = SshKeySigner.a(bwk.i(), bwk.h());
+						signer = SshKeySigner.FromRegistry(hostContext.GetPrivateKey(), hostContext.GetPassword());
 						break;
 					case StorageType.Resource:
-						signer = SshKeySigner.b(bwk.i(), bwk.h());
+						signer = SshKeySigner.FromResource(hostContext.GetPrivateKey(), hostContext.GetPassword());
 						break;
 					case StorageType.Binary:
-						signer = SshKeySigner.b(Encoding.ASCII.GetBytes(bwk.i()), bwk.h());
+						signer = SshKeySigner.FromKeyText(Encoding.ASCII.GetBytes(hostContext.GetPrivateKey()), hostContext.GetPassword());
 						break;
 					case StorageType.Memory:
-						signer = SshKeySigner.b(SecureStringHelper.GetBytes(bwk.i()), bwk.h());
+						signer = SshKeySigner.FromKeyText(SecureStringHelper.GetBytes(hostContext.GetPrivateKey()), hostContext.GetPassword());
 						break;
 					default:
-						signer = SshKeySigner.c(bwk.i(), bwk.h());
+						signer = SshKeySigner.FromFile(hostContext.GetPrivateKey(), hostContext.GetPassword());
 						break;
 				}
 				// The signature covers the session id followed by the request fields, so it is
 				// bound to this session. The field order must match the request built below.
 				PacketBuffer signedData = new PacketBuffer();
-				signedData.b(bwi);
-				signedData.a(PacketTypeSsh2.USERAUTH_REQUEST);
-				signedData.a(bwk.g());
-				signedData.a(serviceName);
-				signedData.a("publickey");
-				((IBooleanWriter)signedData).a(true);
-				signedData.a(SshBlobEncoder.a(signer.b()));
-				signedData.b(signer.d());
+				signedData.WriteString(sessionId);
+				signedData.WriteType(PacketTypeSsh2.USERAUTH_REQUEST);
+				signedData.WriteString(hostContext.GetUser());
+				signedData.WriteString(serviceName);
+				signedData.WriteString("publickey");
+				((IBooleanWriter)signedData).WriteBoolean(true);
+				signedData.WriteString(SshBlobEncoder.GetAlgorithmName(signer.GetAlgorithm()));
+				signedData.WriteString(signer.GetPublicKeyBlob());
 				// The signature blob holds the algorithm name, then the raw signature bytes.
 				PacketBuffer signature = new PacketBuffer();
-				signature.a(SshBlobEncoder.a(signer.b()));
-				signature.b(signer.c(signedData.b()));
-				request.a(serviceName);
-				request.a("publickey");
-				((IBooleanWriter)request).a(true);
-				request.a(SshBlobEncoder.a(signer.b()));
-				request.b(signer.d());
-				request.b(signature.b());
+				signature.WriteString(SshBlobEncoder.GetAlgorithmName(signer.GetAlgorithm()));
+				signature.WriteString(signer.Sign(signedData.GetBytes()));
+				request.WriteString(serviceName);
+				request.WriteString("publickey");
+				((IBooleanWriter)request).WriteBoolean(true);
+				request.WriteString(SshBlobEncoder.GetAlgorithmName(signer.GetAlgorithm()));
+				request.WriteString(signer.GetPublicKeyBlob());
+				request.WriteString(signature.GetBytes());
 			}
-			this.SendPayload(request.b());
-			// Result c means prompts were answered, so reading goes on until the server sends
+			this.SendPayload(request.GetBytes());
+			// PromptsAnswered means prompts were answered, so reading goes on until the server sends
 			// success or failure.
 			do
 			{
-				bwo = this.ReadAuthResponse();
+				authResult = this.ReadAuthResponse();
 			}
-			while (bwo == AuthResult.c);
-			return bwo;
+			while (authResult == AuthResult.PromptsAnswered);
+			return authResult;
 		}
 		private AuthResult ReadAuthResponse()
 		{
@@ -172,167 +172,167 @@ namespace Devart.Security.Ssh
 			do
 			{
 				reader = new PacketReader(this.ReceivePacket().GetPayload());
-				type = reader.e();
+				type = reader.ReadType();
 				if (type == PacketTypeSsh2.USERAUTH_FAILURE)
 				{
 					// Skips the list of methods that can continue; only the failure itself is
 					// returned.
-					BinaryHelper.GetString(reader.m());
-					return AuthResult.b;
+					BinaryHelper.GetString(reader.ReadString());
+					return AuthResult.Failure;
 				}
 			}
 			while (type == PacketTypeSsh2.USERAUTH_BANNER);
 			if (type == PacketTypeSsh2.USERAUTH_SUCCESS)
 			{
 				// From here on, incoming packets go to the session router instead of this reader.
-				this.transport.a((IPacketHandler)new SshSessionRouter(this));
-				return AuthResult.a;
+				this.transport.SetHandler((IPacketHandler)new SshSessionRouter(this));
+				return AuthResult.Success;
 			}
 			if (type == PacketTypeSsh2.USERAUTH_INFO_REQUEST)
 			{
-				string name = BinaryHelper.GetString(reader.m());
-				string instruction = BinaryHelper.GetString(reader.m());
-				BinaryHelper.GetString(reader.m());
-				int promptCount = reader.cjg();
+				string name = BinaryHelper.GetString(reader.ReadString());
+				string instruction = BinaryHelper.GetString(reader.ReadString());
+				BinaryHelper.GetString(reader.ReadString());
+				int promptCount = reader.ReadUInt32();
 				string[] prompts = new string[promptCount];
 				string[] responses = new string[promptCount];
 				for (int index = 0; index < promptCount; index++)
 				{
-					prompts[index] = BinaryHelper.GetString(reader.m());
+					prompts[index] = BinaryHelper.GetString(reader.ReadString());
 					// The echo flag is read only to keep the reader aligned.
-					reader.k();
+					reader.ReadBoolean();
 					responses[index] = string.Empty;
 				}
 				// A request with no prompts still gets a response, with a count of zero.
 				if (prompts.Length != 0)
 				{
-					this.bwh.a(name, instruction, prompts, responses);
+					this.channelAcceptor.OnPrompts(name, instruction, prompts, responses);
 				}
 				this.SendInfoResponse(responses);
-				return AuthResult.c;
+				return AuthResult.PromptsAnswered;
 			}
 			throw new SshException("protocol error: unexpected packet type " + type);
 		}
 		private void SendInfoResponse(string[] responses)
 		{
 			PacketBuffer response = new PacketBuffer();
-			response.a(PacketTypeSsh2.USERAUTH_INFO_RESPONSE);
-			response.b(responses.Length);
+			response.WriteType(PacketTypeSsh2.USERAUTH_INFO_RESPONSE);
+			response.WriteUInt32(responses.Length);
 			for (int index = 0; index < responses.Length; index++)
 			{
-				response.a(responses[index]);
+				response.WriteString(responses[index]);
 			}
-			this.SendPayload(response.b());
+			this.SendPayload(response.GetBytes());
 		}
 		public AuthResult DoKeyboardInteractiveAuth2(string[] responses)
 		{
-			if (bwk.f() != AuthMethod.c)
+			if (hostContext.GetAuthMethod() != AuthMethod.KeyboardInteractive)
 			{
 				throw new SshException("DoKeyboardInteractiveAuth() must be called with keyboard-interactive authentication");
 			}
 			PacketBuffer response = new PacketBuffer();
-			response.a(PacketTypeSsh2.USERAUTH_INFO_RESPONSE);
-			response.b(responses.Length);
+			response.WriteType(PacketTypeSsh2.USERAUTH_INFO_RESPONSE);
+			response.WriteUInt32(responses.Length);
 			foreach (string answer in responses)
 			{
-				response.a(answer);
+				response.WriteString(answer);
 			}
-			this.SendPayload(response.b());
-			base.bwo = this.ReadAuthResponse();
+			this.SendPayload(response.GetBytes());
+			base.authResult = this.ReadAuthResponse();
 			// On failure, keyboard-interactive is restarted once. The result of that restart can
-			// itself be c if the server sends new prompts, which go through the callback.
-			if (bwo == AuthResult.b)
+			// itself be PromptsAnswered if the server sends new prompts, which go through the callback.
+			if (authResult == AuthResult.Failure)
 			{
 				PacketBuffer retry = new PacketBuffer();
-				retry.a(PacketTypeSsh2.USERAUTH_REQUEST);
-				retry.a(bwk.g());
-				retry.a("ssh-connection");
-				retry.a("keyboard-interactive");
-				retry.a("");
-				retry.a("");
-				this.SendPayload(retry.b());
-				base.bwo = this.ReadAuthResponse();
+				retry.WriteType(PacketTypeSsh2.USERAUTH_REQUEST);
+				retry.WriteString(hostContext.GetUser());
+				retry.WriteString("ssh-connection");
+				retry.WriteString("keyboard-interactive");
+				retry.WriteString("");
+				retry.WriteString("");
+				this.SendPayload(retry.GetBytes());
+				base.authResult = this.ReadAuthResponse();
 			}
-			return bwo;
+			return authResult;
 		}
 		public override ISshChannel OpenDirectTcpipChannel(ISshDataWriter writer, string remoteHost, int remotePort, string originHost, int originPort)
 		{
 			// The channel is returned at once; the server's confirmation arrives later through
 			// ProcessPacket.
-			SshChannel channel = new SshChannel((ErrorReporter)this, writer, ChannelKind.c);
+			SshChannel channel = new SshChannel((ErrorReporter)this, writer, ChannelKind.DirectTcpip);
 			PacketBuffer request = new PacketBuffer();
-			request.a(PacketTypeSsh2.CHANNEL_OPEN);
-			request.a("direct-tcpip");
-			request.b(channel.d());
+			request.WriteType(PacketTypeSsh2.CHANNEL_OPEN);
+			request.WriteString("direct-tcpip");
+			request.WriteUInt32(channel.GetLocalId());
 			// These fill the initial window and maximum packet size fields, in that order.
-			request.b(bwk.r());
-			request.b(bwk.s());
-			request.a(remoteHost);
-			request.b(remotePort);
-			request.a(originHost);
-			request.b(originPort);
-			this.SendPayload(request.b());
+			request.WriteUInt32(hostContext.GetWindowSize());
+			request.WriteUInt32(hostContext.GetMaxPacketSize());
+			request.WriteString(remoteHost);
+			request.WriteUInt32(remotePort);
+			request.WriteString(originHost);
+			request.WriteUInt32(originPort);
+			this.SendPayload(request.GetBytes());
 			return channel;
 		}
 		public override void RequestPortForward(string address, int port)
 		{
 			PacketBuffer request = new PacketBuffer();
-			request.a(PacketTypeSsh2.GLOBAL_REQUEST);
-			request.a("tcpip-forward");
-			((IBooleanWriter)request).a(true);
-			request.a(address);
-			request.b(port);
+			request.WriteType(PacketTypeSsh2.GLOBAL_REQUEST);
+			request.WriteString("tcpip-forward");
+			((IBooleanWriter)request).WriteBoolean(true);
+			request.WriteString(address);
+			request.WriteUInt32(port);
 			// Set before sending so that a reply arriving right away is already expected. The next
 			// packet other than DISCONNECT is taken as the reply, whatever its type.
 			this.awaitingGlobalReply = true;
-			this.SendPayload(request.b());
+			this.SendPayload(request.GetBytes());
 		}
 		public override void CancelPortForward(string address, int port)
 		{
 			PacketBuffer request = new PacketBuffer();
-			request.a(PacketTypeSsh2.GLOBAL_REQUEST);
-			request.a("cancel-tcpip-forward");
-			((IBooleanWriter)request).a(true);
-			request.a(address);
-			request.b(port);
-			this.SendPayload(request.b());
+			request.WriteType(PacketTypeSsh2.GLOBAL_REQUEST);
+			request.WriteString("cancel-tcpip-forward");
+			((IBooleanWriter)request).WriteBoolean(true);
+			request.WriteString(address);
+			request.WriteUInt32(port);
+			this.SendPayload(request.GetBytes());
 		}
 		private void HandleChannelOpen(ISshChannelAcceptor acceptor, PacketReader reader)
 		{
 			// Channel type, then the peer's channel number, its initial window (skipped) and its
 			// maximum packet size.
-			BinaryHelper.GetString(reader.m());
-			int senderChannel = reader.cjg();
-			reader.cjg();
-			int maxPacketSize = reader.cjg();
-			string connectedHost = BinaryHelper.GetString(reader.m());
-			int connectedPort = reader.cjg();
-			string originHost = BinaryHelper.GetString(reader.m());
-			int originPort = reader.cjg();
-			ChannelOpenResult result = acceptor.a(connectedHost, connectedPort, originHost, originPort);
+			BinaryHelper.GetString(reader.ReadString());
+			int senderChannel = reader.ReadUInt32();
+			reader.ReadUInt32();
+			int maxPacketSize = reader.ReadUInt32();
+			string connectedHost = BinaryHelper.GetString(reader.ReadString());
+			int connectedPort = reader.ReadUInt32();
+			string originHost = BinaryHelper.GetString(reader.ReadString());
+			int originPort = reader.ReadUInt32();
+			ChannelOpenResult result = acceptor.OnForwardedChannelRequest(connectedHost, connectedPort, originHost, originPort);
 			PacketBuffer reply = new PacketBuffer();
-			if (result.a)
+			if (result.Accepted)
 			{
-				SshChannel channel = new SshChannel((ErrorReporter)this, result.b, ChannelKind.d, senderChannel, bwk.r(), maxPacketSize);
-				reply.a(PacketTypeSsh2.CHANNEL_OPEN_CONFIRMATION);
-				reply.b(senderChannel);
-				reply.b(channel.d());
-				reply.b(bwk.r());
-				reply.b(bwk.s());
+				SshChannel channel = new SshChannel((ErrorReporter)this, result.Writer, ChannelKind.ForwardedTcpip, senderChannel, hostContext.GetWindowSize(), maxPacketSize);
+				reply.WriteType(PacketTypeSsh2.CHANNEL_OPEN_CONFIRMATION);
+				reply.WriteUInt32(senderChannel);
+				reply.WriteUInt32(channel.GetLocalId());
+				reply.WriteUInt32(hostContext.GetWindowSize());
+				reply.WriteUInt32(hostContext.GetMaxPacketSize());
 				// The acceptor gets the channel before the confirmation is sent.
-				acceptor.a(result.b, (ISshChannel)channel);
+				acceptor.OnChannelAccepted(result.Writer, (ISshChannel)channel);
 			}
 			else
 			{
 				// A rejection carries the acceptor's reason code and description, with an empty
 				// language tag.
-				reply.a(PacketTypeSsh2.CHANNEL_OPEN_FAILURE);
-				reply.b(senderChannel);
-				reply.b(result.c);
-				reply.a(result.d);
-				reply.a("");
+				reply.WriteType(PacketTypeSsh2.CHANNEL_OPEN_FAILURE);
+				reply.WriteUInt32(senderChannel);
+				reply.WriteUInt32(result.ReasonCode);
+				reply.WriteString(result.Description);
+				reply.WriteString("");
 			}
-			this.SendPayload(reply.b());
+			this.SendPayload(reply.GetBytes());
 		}
 		internal void SendPayload(byte[] data)
 		{
@@ -343,14 +343,14 @@ namespace Devart.Security.Ssh
 			object sync;
 			// The lock keeps sequence numbers in step with the order of writes on the stream.
 			// Channel lookup in ProcessPacket takes the same lock.
-			sync = this.bwl;
+			sync = this.syncRoot;
 			bool locked = false;
 			try
 			{
 				global::System.Threading.Monitor.Enter(sync);
 				locked = true;
 				// Before encryption is active, padding is to 8-byte blocks.
-				SshPacket packet = SshPacket.CreateWithPadding(data, offset, count, (this.bwj == null) ? 8 : this.bwj.OutputBlockSize, bwk.p());
+				SshPacket packet = SshPacket.CreateWithPadding(data, offset, count, (this.outboundCipher == null) ? 8 : this.outboundCipher.OutputBlockSize, hostContext.GetRandom());
 				if (this.outboundMac != null)
 				{
 					packet.ComputeMac(this.outboundMac, this.outboundSequence);
@@ -358,7 +358,7 @@ namespace Devart.Security.Ssh
 				// The sequence number counts every packet, with or without a MAC, since the MAC of
 				// later packets is computed over it.
 				this.outboundSequence++;
-				packet.WriteEncrypted(this.bwg, this.bwj);
+				packet.WriteEncrypted(this.stream, this.outboundCipher);
 			}
 			finally
 			{
@@ -375,37 +375,37 @@ namespace Devart.Security.Ssh
 			while (true)
 			{
 				packet = null;
-				PacketReadResult result = (PacketReadResult)(object)this.transport.a();
-				if (!result.b())
+				PacketReadResult result = (PacketReadResult)(object)this.transport.GetHandler();
+				if (!result.HasPacket())
 				{
-					result.i();
-					if (result.g() == TransportErrorKind.c)
+					result.WaitForPacket();
+					if (result.GetErrorKind() == TransportErrorKind.Error)
 					{
-						throw new SshException(result.h());
+						throw new SshException(result.GetErrorMessage());
 					}
-					if (result.g() == TransportErrorKind.b)
+					if (result.GetErrorKind() == TransportErrorKind.Closed)
 					{
 						throw new SshException("socket closed");
 					}
 				}
-				packet = result.c();
+				packet = result.TakePacket();
 				PacketReader reader = new PacketReader(packet.GetPayload());
-				PacketTypeSsh2 type = reader.e();
+				PacketTypeSsh2 type = reader.ReadType();
 				if (type == PacketTypeSsh2.IGNORE)
 				{
-					if (this.bwh != null)
+					if (this.channelAcceptor != null)
 					{
-						this.bwh.a(reader.m());
+						this.channelAcceptor.OnIgnore(reader.ReadString());
 					}
 				}
 				else
 				{
 					if (type != PacketTypeSsh2.DEBUG)
 						break;
-					bool alwaysDisplay = reader.k();
-					if (this.bwh != null)
+					bool alwaysDisplay = reader.ReadBoolean();
+					if (this.channelAcceptor != null)
 					{
-						this.bwh.a(alwaysDisplay, reader.m());
+						this.channelAcceptor.OnDebug(alwaysDisplay, reader.ReadString());
 					}
 				}
 			}
@@ -421,36 +421,36 @@ namespace Devart.Security.Ssh
 			{
 				// Exceptions never propagate. They are reported to the host only while the
 				// connection is not closed.
-				if (!this.bwm)
+				if (!this.closed)
 				{
-					this.bwh.a(ex, ex.Message);
+					this.channelAcceptor.OnError(ex, ex.Message);
 				}
 			}
 		}
 		private bool ProcessPacket(SshPacket packet)
 		{
 			PacketReader reader = new PacketReader(packet.GetPayload());
-			PacketTypeSsh2 type = reader.e();
+			PacketTypeSsh2 type = reader.ReadType();
 			// The order of checks matters: a pending global reply takes the next packet before
 			// channel or key-exchange handling.
 			if (type == PacketTypeSsh2.DISCONNECT)
 			{
-				reader.cjg();
-				this.bwh.a();
+				reader.ReadUInt32();
+				this.channelAcceptor.OnDisconnected();
 				return false;
 			}
 			if (this.awaitingGlobalReply)
 			{
 				if (type != PacketTypeSsh2.REQUEST_SUCCESS)
 				{
-					this.bwh.a((byte)(int)type, reader.f());
+					this.channelAcceptor.OnUnhandledPacket((byte)(int)type, reader.ReadRest());
 				}
 				this.awaitingGlobalReply = false;
 				return true;
 			}
 			if (type == PacketTypeSsh2.CHANNEL_OPEN)
 			{
-				this.HandleChannelOpen(this.bwh, reader);
+				this.HandleChannelOpen(this.channelAcceptor, reader);
 				return true;
 			}
 			// 91 to 100 are the channel messages from CHANNEL_OPEN_CONFIRMATION to
@@ -458,17 +458,17 @@ namespace Devart.Security.Ssh
 			// channels are dropped.
 			if ((int)type >= 91 && (int)type <= 100)
 			{
-				int channelId = reader.cjg();
-				object sync = this.bwl;
+				int channelId = reader.ReadUInt32();
+				object sync = this.syncRoot;
 				bool locked = false;
 				try
 				{
 					global::System.Threading.Monitor.Enter(sync);
 					locked = true;
-					ErrorReporter.it entry = base.a(channelId);
+					ErrorReporter.ChannelEntry entry = base.GetChannelEntry(channelId);
 					if (entry != null)
 					{
-						((SshChannel)(object)entry.b()).a(entry.b().h(), type, 5 + reader.p(), reader);
+						((SshChannel)(object)entry.GetChannel()).HandleMessage(entry.GetChannel().GetWriter(), type, 5 + reader.GetRemainingLength(), reader);
 					}
 				}
 				finally
@@ -482,78 +482,78 @@ namespace Devart.Security.Ssh
 			}
 			if (type == PacketTypeSsh2.IGNORE)
 			{
-				this.bwh.a(reader.m());
+				this.channelAcceptor.OnIgnore(reader.ReadString());
 				return true;
 			}
 			// While a re-key runs, every remaining packet goes to the exchange. Once the exchange
-			// clears keyExchange, u() runs.
+			// clears keyExchange, FlushChannels() runs.
 			if (this.keyExchange != null)
 			{
-				this.keyExchange.f(packet);
+				this.keyExchange.HandlePacket(packet);
 				if (this.keyExchange == null)
 				{
-					this.u();
+					this.FlushChannels();
 				}
 				return true;
 			}
 			if (type == PacketTypeSsh2.KEXINIT)
 			{
 				// A server KEXINIT starts a re-key that keeps the current session id.
-				this.keyExchange = new KeyExchange(this, this.bwi);
-				this.keyExchange.f(packet);
+				this.keyExchange = new KeyExchange(this, this.sessionId);
+				this.keyExchange.HandlePacket(packet);
 				return true;
 			}
-			this.bwh.a((byte)(int)type, reader.f());
+			this.channelAcceptor.OnUnhandledPacket((byte)(int)type, reader.ReadRest());
 			return false;
 		}
 		public override void Disconnect(string reason)
 		{
 			PacketBuffer message;
-			if (this.bwm)
+			if (this.closed)
 			{
 				return;
 			}
 			message = new PacketBuffer();
-			message.a(PacketTypeSsh2.DISCONNECT);
+			message.WriteType(PacketTypeSsh2.DISCONNECT);
 			// Reason code 0, then the text and an empty language tag. The stream is flushed before
 			// it is closed.
-			message.b(0);
-			message.a(reason);
-			message.a("");
-			this.SendPayload(message.b());
-			this.bwg.h();
-			this.bwm = true;
-			this.bwg.i();
+			message.WriteUInt32(0);
+			message.WriteString(reason);
+			message.WriteString("");
+			this.SendPayload(message.GetBytes());
+			this.stream.Flush();
+			this.closed = true;
+			this.stream.Close();
 		}
 		public override void Close()
 		{
-			if (this.bwm)
+			if (this.closed)
 			{
 				return;
 			}
-			this.bwm = true;
-			this.bwg.i();
+			this.closed = true;
+			this.stream.Close();
 		}
 		public override void SendIgnore(string data)
 		{
 			PacketBuffer message = new PacketBuffer();
-			message.a(PacketTypeSsh2.IGNORE);
-			message.a(data);
-			this.SendPayload(message.b());
+			message.WriteType(PacketTypeSsh2.IGNORE);
+			message.WriteString(data);
+			this.SendPayload(message.GetBytes());
 		}
 		public void StartKeyExchange()
 		{
-			this.keyExchange = new KeyExchange(this, this.bwi);
-			this.keyExchange.m();
+			this.keyExchange = new KeyExchange(this, this.sessionId);
+			this.keyExchange.SendKexInit();
 		}
 		internal void ActivateEncryption(byte[] sessionId, ICryptoTransform encryptor, ICryptoTransform decryptor, IMacProvider outgoingMac, IMacProvider incomingMac)
 		{
-			this.bwi = sessionId;
-			this.bwj = encryptor;
+			this.sessionId = sessionId;
+			this.outboundCipher = encryptor;
 			this.outboundMac = outgoingMac;
-			// The incoming MAC is used only when bwk.q() is set. Clearing keyExchange ends re-key
+			// The incoming MAC is used only when hostContext.ShouldCheckMac() is set. Clearing keyExchange ends re-key
 			// routing in ProcessPacket.
-			this.transport.a(decryptor, this.bwk.q() ? incomingMac : null);
+			this.transport.SetInboundKeys(decryptor, this.hostContext.ShouldCheckMac() ? incomingMac : null);
 			this.keyExchange = null;
 		}
 		/// <summary>
@@ -562,13 +562,13 @@ namespace Devart.Security.Ssh
 		/// </summary>
 		internal void SetOutboundKeys(byte[] sessionId, ICryptoTransform encryptor, IMacProvider outgoingMac)
 		{
-			this.bwi = sessionId;
-			this.bwj = encryptor;
+			this.sessionId = sessionId;
+			this.outboundCipher = encryptor;
 			this.outboundMac = outgoingMac;
 		}
 		internal void SetInboundCipher(ICryptoTransform decryptor, IMacProvider incomingMac)
 		{
-			this.transport.a(decryptor, this.bwk.q() ? incomingMac : null);
+			this.transport.SetInboundKeys(decryptor, this.hostContext.ShouldCheckMac() ? incomingMac : null);
 			this.keyExchange = null;
 		}
 	}

@@ -2,8 +2,8 @@ namespace Devart.Security.Ssh
 {
 	internal enum TransportErrorKind
 	{
-		a,
-		b,
-		c
+		None,
+		Closed,
+		Error
 	}
 }
