@@ -1,5 +1,3 @@
-using Devart.Cryptography;
-using System.Security.Cryptography;
 using System.Text;
 
 namespace Devart.Security.Ssh

@@ -37,7 +37,7 @@ namespace Devart.Security.Ssh
 
 		public static int ParseInt32(byte[] buffer, int offset)
 		{
-			return (((0 | buffer[offset]) << 8 | buffer[offset + 1]) << 8 | buffer[offset + 2]) << 8 | buffer[offset + 3];
+			return ((buffer[offset] << 8 | buffer[offset + 1]) << 8 | buffer[offset + 2]) << 8 | buffer[offset + 3];
 		}
 
 		public static int ReadInt32(Stream stream)

@@ -95,7 +95,7 @@ namespace Devart.Security.Ssh
 			byte paddingLength = data[offset++];
 			if (paddingLength < 4)
 			{
-				throw new SshException(string.Format("padding length {0} is invalid", (object)paddingLength));
+				throw new SshException(string.Format("padding length {0} is invalid", paddingLength));
 			}
 			packet.payload = new byte[packet.length - 1 - paddingLength];
 			Buffer.BlockCopy(data, offset, packet.payload, 0, packet.payload.Length);

@@ -18,7 +18,7 @@ namespace Devart.Security.Ssh
 
 		public void ReportError(Exception exception, string strMessage)
 		{
-			((ErrorReporter)connection).HandleTransportError(exception, strMessage);
+			connection.HandleTransportError(exception, strMessage);
 			connection.GetAcceptor().OnError(exception, strMessage);
 		}
 

@@ -3,7 +3,6 @@ using System.Security.Cryptography;
 using System.Text;
 using Devart.Common;
 using Devart.Cryptography;
-using Devart.Security.Ssh;
 
 namespace Devart.Security.Ssh
 {
@@ -30,8 +29,8 @@ namespace Devart.Security.Ssh
 			this.credentials.ClientVersion = host.GetClientVersion();
 			// During authentication, ReceivePacket reads through PacketReadResult. The handler is
 			// replaced by SshSessionRouter once the server accepts the user.
-			this.transport = new PacketTransport((ErrorReporter)null);
-			this.transport.SetHandler((IPacketHandler)new PacketReadResult());
+			this.transport = new PacketTransport(null);
+			this.transport.SetHandler(new PacketReadResult());
 		}
 		internal override ITransportLayer Transport
 		{
@@ -185,7 +184,7 @@ namespace Devart.Security.Ssh
 			if (type == PacketTypeSsh2.USERAUTH_SUCCESS)
 			{
 				// From here on, incoming packets go to the session router instead of this reader.
-				this.transport.SetHandler((IPacketHandler)new SshSessionRouter(this));
+				this.transport.SetHandler(new SshSessionRouter(this));
 				return AuthResult.Success;
 			}
 			if (type == PacketTypeSsh2.USERAUTH_INFO_REQUEST)
@@ -238,7 +237,7 @@ namespace Devart.Security.Ssh
 				response.WriteString(answer);
 			}
 			this.SendPayload(response.GetBytes());
-			base.authResult = this.ReadAuthResponse();
+			authResult = this.ReadAuthResponse();
 			// On failure, keyboard-interactive is restarted once. The result of that restart can
 			// itself be PromptsAnswered if the server sends new prompts, which go through the callback.
 			if (authResult == AuthResult.Failure)
@@ -251,7 +250,7 @@ namespace Devart.Security.Ssh
 				retry.WriteString("");
 				retry.WriteString("");
 				this.SendPayload(retry.GetBytes());
-				base.authResult = this.ReadAuthResponse();
+				authResult = this.ReadAuthResponse();
 			}
 			return authResult;
 		}
@@ -259,7 +258,7 @@ namespace Devart.Security.Ssh
 		{
 			// The channel is returned at once; the server's confirmation arrives later through
 			// ProcessPacket.
-			SshChannel channel = new SshChannel((ErrorReporter)this, writer, ChannelKind.DirectTcpip);
+			SshChannel channel = new SshChannel(this, writer, ChannelKind.DirectTcpip);
 			PacketBuffer request = new PacketBuffer();
 			request.WriteType(PacketTypeSsh2.CHANNEL_OPEN);
 			request.WriteString("direct-tcpip");
@@ -313,14 +312,14 @@ namespace Devart.Security.Ssh
 			PacketBuffer reply = new PacketBuffer();
 			if (result.Accepted)
 			{
-				SshChannel channel = new SshChannel((ErrorReporter)this, result.Writer, ChannelKind.ForwardedTcpip, senderChannel, hostContext.GetWindowSize(), maxPacketSize);
+				SshChannel channel = new SshChannel(this, result.Writer, ChannelKind.ForwardedTcpip, senderChannel, hostContext.GetWindowSize(), maxPacketSize);
 				reply.WriteType(PacketTypeSsh2.CHANNEL_OPEN_CONFIRMATION);
 				reply.WriteUInt32(senderChannel);
 				reply.WriteUInt32(channel.GetLocalId());
 				reply.WriteUInt32(hostContext.GetWindowSize());
 				reply.WriteUInt32(hostContext.GetMaxPacketSize());
 				// The acceptor gets the channel before the confirmation is sent.
-				acceptor.OnChannelAccepted(result.Writer, (ISshChannel)channel);
+				acceptor.OnChannelAccepted(result.Writer, channel);
 			}
 			else
 			{
@@ -340,15 +339,10 @@ namespace Devart.Security.Ssh
 		}
 		internal void SendPayloadRange(byte[] data, int offset, int count)
 		{
-			object sync;
 			// The lock keeps sequence numbers in step with the order of writes on the stream.
 			// Channel lookup in ProcessPacket takes the same lock.
-			sync = this.syncRoot;
-			bool locked = false;
-			try
+			lock (this.syncRoot)
 			{
-				global::System.Threading.Monitor.Enter(sync);
-				locked = true;
 				// Before encryption is active, padding is to 8-byte blocks.
 				SshPacket packet = SshPacket.CreateWithPadding(data, offset, count, (this.outboundCipher == null) ? 8 : this.outboundCipher.OutputBlockSize, hostContext.GetRandom());
 				if (this.outboundMac != null)
@@ -360,13 +354,6 @@ namespace Devart.Security.Ssh
 				this.outboundSequence++;
 				packet.WriteEncrypted(this.stream, this.outboundCipher);
 			}
-			finally
-			{
-				if (locked)
-				{
-					global::System.Threading.Monitor.Exit(sync);
-				}
-			}
 		}
 		internal SshPacket ReceivePacket()
 		{
@@ -374,8 +361,7 @@ namespace Devart.Security.Ssh
 			// IGNORE and DEBUG messages are consumed here and never returned to the caller.
 			while (true)
 			{
-				packet = null;
-				PacketReadResult result = (PacketReadResult)(object)this.transport.GetHandler();
+				PacketReadResult result = (PacketReadResult)this.transport.GetHandler();
 				if (!result.HasPacket())
 				{
 					result.WaitForPacket();
@@ -417,7 +403,7 @@ namespace Devart.Security.Ssh
 			{
 				this.ProcessPacket(packet);
 			}
-			catch (global::System.Exception ex)
+			catch (Exception ex)
 			{
 				// Exceptions never propagate. They are reported to the host only while the
 				// connection is not closed.
@@ -443,7 +429,7 @@ namespace Devart.Security.Ssh
 			{
 				if (type != PacketTypeSsh2.REQUEST_SUCCESS)
 				{
-					this.channelAcceptor.OnUnhandledPacket((byte)(int)type, reader.ReadRest());
+					this.channelAcceptor.OnUnhandledPacket((byte)type, reader.ReadRest());
 				}
 				this.awaitingGlobalReply = false;
 				return true;
@@ -456,26 +442,15 @@ namespace Devart.Security.Ssh
 			// 91 to 100 are the channel messages from CHANNEL_OPEN_CONFIRMATION to
 			// CHANNEL_FAILURE, each starting with the recipient channel. Packets for unknown
 			// channels are dropped.
-			if ((int)type >= 91 && (int)type <= 100)
+			if (type >= PacketTypeSsh2.CHANNEL_OPEN_CONFIRMATION && type <= PacketTypeSsh2.CHANNEL_FAILURE)
 			{
 				int channelId = reader.ReadUInt32();
-				object sync = this.syncRoot;
-				bool locked = false;
-				try
+				lock (this.syncRoot)
 				{
-					global::System.Threading.Monitor.Enter(sync);
-					locked = true;
-					ErrorReporter.ChannelEntry entry = base.GetChannelEntry(channelId);
+					ChannelEntry entry = GetChannelEntry(channelId);
 					if (entry != null)
 					{
-						((SshChannel)(object)entry.GetChannel()).HandleMessage(entry.GetChannel().GetWriter(), type, 5 + reader.GetRemainingLength(), reader);
-					}
-				}
-				finally
-				{
-					if (locked)
-					{
-						global::System.Threading.Monitor.Exit(sync);
+						((SshChannel)entry.GetChannel()).HandleMessage(entry.GetChannel().GetWriter(), type, 5 + reader.GetRemainingLength(), reader);
 					}
 				}
 				return true;
@@ -503,17 +478,16 @@ namespace Devart.Security.Ssh
 				this.keyExchange.HandlePacket(packet);
 				return true;
 			}
-			this.channelAcceptor.OnUnhandledPacket((byte)(int)type, reader.ReadRest());
+			this.channelAcceptor.OnUnhandledPacket((byte)type, reader.ReadRest());
 			return false;
 		}
 		public override void Disconnect(string reason)
 		{
-			PacketBuffer message;
 			if (this.closed)
 			{
 				return;
 			}
-			message = new PacketBuffer();
+			PacketBuffer message = new PacketBuffer();
 			message.WriteType(PacketTypeSsh2.DISCONNECT);
 			// Reason code 0, then the text and an empty language tag. The stream is flushed before
 			// it is closed.
