@@ -33,7 +33,7 @@ namespace EntityDeveloper.ConsoleApp
 						switch (reader.NodeType)
 						{
 							case XmlNodeType.Element:
-								if (reader.LocalName == "EntityDeveloper")
+								if (reader.LocalName == RootElement)
 								{
 									// This loop reads to the end of the file; a later Connection
 									// element overwrites the earlier provider and connection
@@ -71,7 +71,7 @@ namespace EntityDeveloper.ConsoleApp
 								}
 								break;
 							case XmlNodeType.EndElement:
-								if (reader.LocalName == "EntityDeveloper")
+								if (reader.LocalName == RootElement)
 								{
 									reader.Close();
 									return;
