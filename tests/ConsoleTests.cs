@@ -89,7 +89,7 @@ namespace Tests
         public void ProgramStopsWithMessage(string arguments, string message)
         {
             var root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
-            var info = new ProcessStartInfo("mono", "001_EntityDeveloper/bin/Debug/net48/EntityDeveloper.exe " + arguments)
+            var info = new ProcessStartInfo("mono", "EntityDeveloper/bin/Debug/net48/EntityDeveloper.exe " + arguments)
             {
                 WorkingDirectory = root,
                 UseShellExecute = false,
