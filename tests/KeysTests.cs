@@ -27,7 +27,7 @@ public class KeysTests
 		}
 		var message = new BigNumber(Sha1(Data));
 		var pub = (RsaPublicKey)key.GetParameters();
-		Assert.Equal(message.ToByteArray(), key.Decrypt(message.ModPow(pub.Exponent, pub.Modulus).ToByteArray()));
+		Assert.Equal(message.ToByteArrayUnsigned(), key.Decrypt(message.ModPow(pub.Exponent, pub.Modulus).ToByteArrayUnsigned()));
 	}
 
 	[Fact]
@@ -40,7 +40,7 @@ public class KeysTests
 		pub.Verify(signature, hash);
 		using (var dsa = new DSACryptoServiceProvider())
 		{
-			dsa.ImportParameters(new DSAParameters { P = pub.P.ToByteArray(), Q = pub.Q.ToByteArray(), G = pub.G.ToByteArray(), Y = pub.Y.ToByteArray(), X = key.GetPrivateValue().ToByteArray() });
+			dsa.ImportParameters(new DSAParameters { P = pub.P.ToByteArrayUnsigned(), Q = pub.Q.ToByteArrayUnsigned(), G = pub.G.ToByteArrayUnsigned(), Y = pub.Y.ToByteArrayUnsigned(), X = key.GetPrivateValue().ToByteArrayUnsigned() });
 			Assert.True(dsa.VerifySignature(hash, signature));
 			pub.Verify(dsa.CreateSignature(hash), hash);
 		}
@@ -80,8 +80,8 @@ public class KeysTests
 	{
 		var message = new BigNumber(new byte[] { 0x30, 1, 2 });
 		BigNumber padded = Pkcs1Padding.Pad(message, 16);
-		Assert.Equal(15, padded.ToByteArray().Length);
-		Assert.Equal(message.ToByteArray(), Pkcs1Padding.Unpad(padded, 1).ToByteArray());
+		Assert.Equal(15, padded.ToByteArrayUnsigned().Length);
+		Assert.Equal(message.ToByteArrayUnsigned(), Pkcs1Padding.Unpad(padded, 1).ToByteArrayUnsigned());
 		Assert.Throws<ArgumentException>(() => Pkcs1Padding.Pad(new BigNumber(new byte[] { 0x30, 1, 2, 3, 4, 5 }), 16));
 	}
 }

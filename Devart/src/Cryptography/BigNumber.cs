@@ -38,7 +38,7 @@ namespace Devart.Cryptography
 			return new BigNumber(BigInteger.ModPow(value, exponent.value, modulus.value));
 		}
 
-		public byte[] ToByteArray()
+		public byte[] ToByteArrayUnsigned()
 		{
 			byte[] little = BigInteger.Abs(value).ToByteArray();
 			int length = little.Length;
@@ -56,7 +56,7 @@ namespace Devart.Cryptography
 
 		public int GetBitLength()
 		{
-			byte[] bytes = ToByteArray();
+			byte[] bytes = ToByteArrayUnsigned();
 			if (bytes.Length == 0)
 			{
 				return 0;

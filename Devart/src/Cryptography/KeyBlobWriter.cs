@@ -8,7 +8,7 @@ namespace Devart.Cryptography
 
 		public void WriteMpint(BigNumber number)
 		{
-			byte[] bytes = number.ToByteArray();
+			byte[] bytes = number.ToByteArrayUnsigned();
 			if (bytes.Length > 0 && (bytes[0] & 0x80) != 0)
 			{
 				byte[] signed = new byte[bytes.Length + 1];

@@ -36,8 +36,8 @@ namespace Devart.Cryptography.PKI
 			BigNumber r = BigNumber.Remainder(publicKey.G.ModPow(k, publicKey.P), publicKey.Q);
 			BigNumber s = BigNumber.Remainder(BigNumber.Multiply(k.ModInverse(publicKey.Q), BigNumber.Add(new BigNumber(hash), BigNumber.Multiply(privateValue, r))), publicKey.Q);
 			byte[] signature = new byte[hash.Length * 2];
-			byte[] rBytes = r.ToByteArray();
-			byte[] sBytes = s.ToByteArray();
+			byte[] rBytes = r.ToByteArrayUnsigned();
+			byte[] sBytes = s.ToByteArrayUnsigned();
 			Array.Copy(rBytes, 0, signature, hash.Length - rBytes.Length, rBytes.Length);
 			Array.Copy(sBytes, 0, signature, hash.Length * 2 - sBytes.Length, sBytes.Length);
 			return signature;

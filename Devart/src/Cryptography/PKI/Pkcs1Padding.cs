@@ -6,7 +6,7 @@ namespace Devart.Cryptography.PKI
 	{
 		public static BigNumber Pad(BigNumber message, int length)
 		{
-			byte[] data = message.ToByteArray();
+			byte[] data = message.ToByteArrayUnsigned();
 			if (data.Length > length - 11)
 			{
 				throw new ArgumentException("Message too long.");
@@ -23,7 +23,7 @@ namespace Devart.Cryptography.PKI
 
 		public static BigNumber Unpad(BigNumber padded, int blockType)
 		{
-			byte[] block = padded.ToByteArray();
+			byte[] block = padded.ToByteArrayUnsigned();
 			if (block.Length == 0 || block[0] != blockType)
 			{
 				throw new SignatureVerificationException("Bad padding block type.");

@@ -53,7 +53,7 @@ namespace Devart.Cryptography.PKI
 		{
 			BigNumber dp = ComputeCrtExponent(privateExponent, primeP);
 			BigNumber dq = ComputeCrtExponent(privateExponent, primeQ);
-			return ModPowCrt(new BigNumber(data), dp, dq).ToByteArray();
+			return ModPowCrt(new BigNumber(data), dp, dq).ToByteArrayUnsigned();
 		}
 
 		public void Initialize(byte[] data, byte[] signature)
@@ -70,7 +70,7 @@ namespace Devart.Cryptography.PKI
 			BigNumber message = new BigNumber(digestInfo);
 			int length = (publicKey.Modulus.GetBitLength() + 7) / 8;
 			message = Pkcs1Padding.Pad(message, length);
-			return Decrypt(message.ToByteArray());
+			return Decrypt(message.ToByteArrayUnsigned());
 		}
 
 		private BigNumber ModPowCrt(BigNumber value, BigNumber dp, BigNumber dq)
@@ -104,16 +104,16 @@ namespace Devart.Cryptography.PKI
 		public RSAParameters ExportParameters()
 		{
 			RSAParameters result = default(RSAParameters);
-			result.D = privateExponent.ToByteArray();
-			result.Exponent = publicKey.Exponent.ToByteArray();
-			result.Modulus = publicKey.Modulus.ToByteArray();
-			result.P = primeQ.ToByteArray();
-			result.Q = primeP.ToByteArray();
+			result.D = privateExponent.ToByteArrayUnsigned();
+			result.Exponent = publicKey.Exponent.ToByteArrayUnsigned();
+			result.Modulus = publicKey.Modulus.ToByteArrayUnsigned();
+			result.P = primeQ.ToByteArrayUnsigned();
+			result.Q = primeP.ToByteArrayUnsigned();
 			BigNumber dp = ComputeCrtExponent(privateExponent, primeP);
 			BigNumber dq = ComputeCrtExponent(privateExponent, primeQ);
-			result.DP = dq.ToByteArray();
-			result.DQ = dp.ToByteArray();
-			result.InverseQ = inverseQ.ToByteArray();
+			result.DP = dq.ToByteArrayUnsigned();
+			result.DQ = dp.ToByteArrayUnsigned();
+			result.InverseQ = inverseQ.ToByteArrayUnsigned();
 			return result;
 		}
 

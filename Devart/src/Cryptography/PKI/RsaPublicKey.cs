@@ -55,7 +55,7 @@ namespace Devart.Cryptography.PKI
 		{
 			// Strips PKCS#1 type-1 padding. What remains must be exactly the DigestInfo prefix
 			// plus the digest, byte for byte.
-			byte[] decoded = Pkcs1Padding.Unpad(this.ApplyPublicKey(signature), 1).ToByteArray();
+			byte[] decoded = Pkcs1Padding.Unpad(this.ApplyPublicKey(signature), 1).ToByteArrayUnsigned();
 			if (decoded.Length != DigestInfoPrefix.Sha1.Length + digest.Length)
 			{
 				throw new SignatureVerificationException("result is too short");
